@@ -176,8 +176,8 @@ public class Language : MonoBehaviour
     private static void LoadLanguageFile()
     {
         currentLanguage = PlayerPrefs.GetString("language", "简体中文");
-        lanFilePath = Environment.CurrentDirectory + "\\Language";
-        languageJson = File.ReadAllText(lanFilePath + "\\" + currentLanguage + ".json", Encoding.UTF8);
+        lanFilePath = Environment.CurrentDirectory + "/Language";
+        languageJson = File.ReadAllText(lanFilePath + "/" + currentLanguage + ".json", Encoding.UTF8);
         json = JsonMapper.ToObject(languageJson)["translate"];
     }
 

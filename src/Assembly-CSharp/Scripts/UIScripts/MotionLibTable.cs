@@ -88,9 +88,9 @@ public class MotionLibTable : MonoBehaviour
         UIEventListener.Get(userLib.gameObject).onHover = OnItemHover;
         UIEventListener.Get(defaultLib.gameObject).onHover = OnItemHover;
 
-        DefLibDir = System.Environment.CurrentDirectory + "\\Motions\\" + robotName + "\\Base";
-        UserLibDir = System.Environment.CurrentDirectory + "\\Motions\\" + robotName + "\\Custom";
-        cFileDir = System.Environment.CurrentDirectory + "\\Motions\\" + robotName + "\\CFile";
+        DefLibDir = System.Environment.CurrentDirectory + "/Motions/" + robotName + "/Base";
+        UserLibDir = System.Environment.CurrentDirectory + "/Motions/" + robotName + "/Custom";
+        cFileDir = System.Environment.CurrentDirectory + "/Motions/" + robotName + "/CFile";
         if (!Directory.Exists(DefLibDir))
         {
             Directory.CreateDirectory(DefLibDir);
@@ -140,11 +140,11 @@ public class MotionLibTable : MonoBehaviour
                 }
                 else if (i >= split)
                 {
-                    path = cFileDir + "\\" + temp + "_rmb" + Utils.GetTimeStamp() + ".c";
+                    path = cFileDir + "/" + temp + "_rmb" + Utils.GetTimeStamp() + ".c";
                 }
                 else
                 {
-                    path = cFileDir + "\\" + temp + "_rma" + Utils.GetTimeStamp() + ".c";
+                    path = cFileDir + "/" + temp + "_rma" + Utils.GetTimeStamp() + ".c";
                 }
 
                 string name = Path.GetFileName(path);

@@ -207,7 +207,7 @@ public class Build : MonoBehaviour
             UnityEngine.Object.Destroy(c.gameObject);
         }
         XmlDocument doc = new XmlDocument();
-        doc.Load("file://" + Application.streamingAssetsPath + "\\Build\\" + Main.GetMain().GetRobotName() + ".m");
+        doc.Load("file://" + Application.streamingAssetsPath + "/Build/" + Main.GetMain().GetRobotName() + ".m");
         XmlNode xn = doc.SelectSingleNode("Root");
 
         XmlNodeList xnl = xn.ChildNodes;

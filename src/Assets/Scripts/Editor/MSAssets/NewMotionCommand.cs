@@ -17,7 +17,7 @@ public class NewMotionCommand : IBaseCommand
 
     bool first = true;
 
-    public NewMotionCommand(int[][] angles, List<Transform> operatePreviousMotions, int[] x = null)
+    public NewMotionCommand(int[][] angles, List<Transform> operatePreviousMotions, params int[] x)
     {
         this.angles = angles;
         this.x = x;

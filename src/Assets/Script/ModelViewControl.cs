@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ModelViewControl : MonoBehaviour
+{
+    public GameObject modelParent;
+}

@@ -1,0 +1,32 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// 速度滑条：0 慢，0.5 正常，1 快
+/// </summary>
+public class MotionSpeed : MonoBehaviour
+{
+    [SerializeField]
+    private UISlider slider;
+
+    void Awake()
+    {
+        slider.value = 0.5f;
+    }
+
+    public float GetMultpile()
+    {
+        return slider.value;
+    }
+
+    public void SetMultpile(float multpile)
+    {
+        slider.value = multpile;
+    }
+
+    //时间倍率：慢 x2，正常 x1，快 x0.5
+    public static float TimeScale(float multpile)
+    {
+        return (float)Math.Pow(2, 1 - 2 * multpile);
+    }
+}
