@@ -55,9 +55,10 @@ public class TweenScale : UITweener {
 
 public class TweenAlpha : UITweener {
     public float from = 1f, to = 1f;
+    UIRect rect { get { return GetComponentInChildren<UIRect>(true); } }
     public float value {
-        get { return GetComponent<UIRect>().alpha; }
-        set { GetComponent<UIRect>().alpha = value; }
+        get { return rect != null ? rect.alpha : 1f; }
+        set { if (rect != null) rect.alpha = value; }
     }
     protected override void OnUpdate(float f) { value = Mathf.Lerp(from, to, f); }
 }
