@@ -20,3 +20,55 @@ public class StartTests : GameTest
         Assert.Equal("机器人动作编辑器", Field<UILabel>(Find<Title>(), "titleLab").text);
     }
 }
+
+public class LanguageTests : GameTest
+{
+    [Fact]
+    public void SwitchingLanguageRelabelsEverythingAndBack()
+    {
+        Click(Find<MotionTools>(), "New");
+        Toolbar bar = Find<Toolbar>();
+        Click(bar, "English");
+        Frames(2);
+        Assert.Equal("File", Field<UILabel>(Find<Language>(), "file").text);
+        Assert.Equal("Left shoulder", main.motorList.GetMotorList()[0].motorNameLab.text);
+        Assert.Equal("Run (ms)", Field<UILabel>(main.motionList.Motions[0], "runLab").text);
+        Assert.Equal("Robot motion editor", Field<UILabel>(Find<Title>(), "titleLab").text);
+        Assert.Contains("Wave", LibNames());
+        Click(bar, "Chinese");
+        Frames(2);
+        Assert.Equal("文件", Field<UILabel>(Find<Language>(), "file").text);
+        Assert.Contains("挥手", LibNames());
+        Assert.Equal(string.Empty, Language.GetString("no such key"));
+    }
+
+    static string[] LibNames()
+    {
+        return Field<UIGrid>(Find<MotionLibTable>(), "grid").GetChildList().Select(t => Field<UILabel>(t.GetComponent<MotionLib>(), "nameLab").text).ToArray();
+    }
+}
+
+public class TooltipTests : GameTest
+{
+    [Fact]
+    public void HoveringToolsBuildButtonsAndGroupsShowsTheirText()
+    {
+        UILabel tip = Field<UILabel>(Find<UITooltip>(), "text");
+        GameObject add = Child(Find<MotionTools>(), "New");
+        UICamera.Hover(add, true);
+        Assert.Equal("添加动作帧", tip.text);
+        UICamera.Hover(add, false);
+        Assert.Equal(string.Empty, tip.text);
+
+        Click(Find<Toolbar>(), "Build");
+        UICamera.Hover(Child(Find<Build>(), "Next"), true);
+        Assert.Equal("下一步", tip.text);
+        Click(Find<Build>(), "Close");
+
+        Transform wave = Field<UIGrid>(Find<MotionLibTable>(), "grid").GetChildList().First(t => t.name == "wave");
+        UICamera.Drag(wave.gameObject, Vector2.zero, main.mg.gameObject);
+        Frames(3);
+        UICamera.Hover(main.mg.GetMgis()[0].gameObject, true);
+        Assert.Equal("挥手", tip.text);
+    }
+}

@@ -27,6 +27,7 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            foreach (var r in roots.ToArray()) Kill(r.go);
             roots.Clear(); routines.Clear(); doomed.Clear(); events.Clear(); scenes.Clear(); assets.Clear();
             loading = null; building = 0; now = 0; dt = 0.02f; frame = 0;
             Input.Clear(); PlayerPrefs.Clear(); Event.current = null; RenderTexture.active = null;
