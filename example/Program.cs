@@ -165,6 +165,7 @@ public static class Host
         Calibration cal = Dialog<Calibration>(dcl, "Calibration");
         Grid(Field<UIGrid>(cal, "grid", "Grid"), UIGrid.Arrangement.Vertical, UIGrid.Sorting.None, 40);
         Set(cal, "modelPic", Add<Transform>("ModelPic", cal.transform));
+        Field<UIPanel>(cal, "confirmDialog", "ConfirmDialog").alpha = 0;
         Listen(Field<UISlider>(cal, "slider", "Slider").onChange, cal, "OnSliderValueChange");
         foreach (string pair in "fixedAngleLab:OnFixedAngleSubmi minLab:OnMinSubmit maxLab:OnMaxSubmit".Split(' '))
             Listen(Field<UIInput>(cal, pair.Split(':')[0], pair.Split(':')[0]).onSubmit, cal, pair.Split(':')[1]);
