@@ -176,7 +176,7 @@ public class Motor : MonoBehaviour {
     }
 
     public void SetReadBackData(int angle) {
-        int a = angle - node.minA + min+offset;
+        int a = angle - node.minA + min-offset;
         if(a>max) {
             a = max;
         }else if(a<min) {
