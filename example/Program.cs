@@ -102,7 +102,9 @@ public static class Host
         Camera();
         New<global::Main>("Main");
         New<ModelViewControl>("ModelView");
-        New<UISprite>("MotorList").gameObject.AddComponent<MotorList>().GetComponent<UISprite>().height = 400;
+        MotorList motors = New<UISprite>("MotorList").gameObject.AddComponent<MotorList>();
+        motors.GetComponent<UISprite>().height = 400;
+        Button(motors, "Outage", null, null, () => motors.Outage(null));
         New<CommandManager>("CommandManager");
         New<UISlider>("MotionSpeed").gameObject.AddComponent<MotionSpeed>();
         New<HidControl>("HidControl").deviceList = robot;
