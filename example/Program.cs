@@ -149,7 +149,7 @@ public static class Host
         user.gameObject.AddComponent<TweenPosition>().enabled = false;
         Add<UISprite>("Tab", user.transform).gameObject.AddComponent<TweenAlpha>().enabled = false;
         Add<UISprite>("Hover", user.transform);
-        Grid(Field<UIGrid>(lib, "grid", "Grid"), UIGrid.Arrangement.Horizontal, UIGrid.Sorting.Horizontal, 100);
+        Grid(Field<UIGrid>(lib, "grid", "Grid"), UIGrid.Arrangement.Horizontal, UIGrid.Sorting.None, 100);
         lib.dragObj = Add<UISprite>("DragObj", lib.transform);
         lib.dragObj.gameObject.SetActive(false);
 
