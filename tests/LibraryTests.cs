@@ -167,7 +167,12 @@ public class LibraryTests : GameTest
         Assert.Equal(Motion.runColor, Child(Groups[0], "bg").GetComponent<UISprite>().color);
         Until(() => robot.Angle(1) == 60 && robot.Angle(6) == 40);
         Until(() => robot.Angle(1) == 30 && robot.Angle(6) == 80);
+        Until(() => !Child(Mg, "StopGroup").activeSelf);
+        Click(Mg, "Run");
+        Until(() => robot.Angle(1) == 60);
         Click(Mg, "StopGroup");
+        Frames(60);
+        Assert.Equal(60, robot.Angle(1));
         Assert.False(Child(Mg, "StopGroup").activeSelf);
         Assert.All(Groups, g => Assert.Equal(Motion.norColor, Child(g, "bg").GetComponent<UISprite>().color));
     }
@@ -183,6 +188,22 @@ public class LibraryTests : GameTest
         Frames(3);
         Assert.Equal(new[] { 170, 140, 90, 90, 90, 90 }, Real(Ml.Motions[2]));
         Assert.Equal(Groups[0], Ml.CurrentMgi);
+    }
+
+    [Fact]
+    public void SavingLibraryMotionRefreshesGroupsOfItsFile()
+    {
+        string p = Svp("jump");
+        Pick(p, Child(Mg, "Add"));
+        Tab("User_Def_Icon");
+        DoubleClick(LibItem("jump"));
+        UIInput t = Ml.Motions[0].runTimeLab.GetComponent<UIInput>();
+        t.value = "900";
+        t.Submit();
+        Click(Find<MotionTools>(), "SaveFile");
+        Frames(3);
+        Assert.Contains("\"runTime\":\"900\"", File.ReadAllText(p));
+        Assert.Equal(900, Groups[0].GetMts()[0].times[0]);
     }
 
     [Fact]
