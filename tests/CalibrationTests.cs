@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using UnityEngine;
 using Xunit;
 
@@ -8,19 +7,6 @@ public class CalibrationTests : GameTest
 {
     Calibration cal;
     CalibrationItem[] rows;
-
-    [DllImport("libc")] static extern int open(string p, int f);
-    [DllImport("libc")] static extern int dup2(int a, int b);
-    [DllImport("libc")] static extern int close(int f);
-
-    // the file dialog reads the path from fd 0
-    void Pick(string p)
-    {
-        File.WriteAllText(dir + "/in", p + "\n");
-        int f = open(dir + "/in", 0);
-        dup2(f, 0);
-        close(f);
-    }
 
     void Open(bool connect = false)
     {
@@ -117,14 +103,14 @@ public class CalibrationTests : GameTest
     {
         Open();
         Edit(0, 100, 80);
-        Pick(dir + "/cal");
+        Paths(dir + "/cal");
         Click(cal, "SaveToPC");
         Frames(3);
         string xml = File.ReadAllText(dir + "/cal.xml");
         Assert.Contains("num=\"6\"", xml);
         Assert.Contains("<Motor offset=\"10\" minAdjustAngle=\"80\" maxAdjustAngle=\"105\" />", xml);
         Click(cal, "ResetAll");
-        Pick(dir + "/cal.xml");
+        Paths(dir + "/cal.xml");
         Click(cal, "LoadFromPC");
         Frames(3);
         Assert.Equal("10 100 80 105", Row(0));
@@ -193,7 +179,7 @@ public class CalibrationTests : GameTest
         File.WriteAllText(dir + "/five.xml", "<Root name=\"adjust\" num=\"5\"><Motor offset=\"20\" minAdjustAngle=\"1\" maxAdjustAngle=\"2\" /></Root>");
         foreach (string f in new[] { "/five.xml", "/none.xml" })
         {
-            Pick(dir + f);
+            Paths(dir + f);
             Click(cal, "LoadFromPC");
             Frames(3);
             Assert.Equal("0 90 75 105", Row(0));

@@ -1,23 +1,11 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using UnityEngine;
 using Xunit;
 
 public class FileTests : GameTest
 {
-    [DllImport("libc")] static extern int open(string path, int flags);
-    [DllImport("libc")] static extern int dup2(int from, int to);
-
-    // fd 0 holds the paths the file dialogs read, one a line
-    void Paths(params string[] lines)
-    {
-        string f = Path.Combine(dir, "stdin");
-        File.WriteAllLines(f, lines);
-        dup2(open(f, 0), 0);
-    }
-
     MotionList ml => main.motionList;
     string Svp(string n) => Path.Combine(dir, n + ".svp");
     static MotionData Read(string f) => JsonUtility.FromJson<MotionData>(File.ReadAllText(f));

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Robot;
 using UnityEngine;
@@ -39,6 +40,20 @@ public abstract class GameTest : IDisposable
             File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
         foreach (string d in Directory.GetDirectories(from))
             Copy(d, Path.Combine(to, Path.GetFileName(d)));
+    }
+
+    [DllImport("libc")] static extern int open(string path, int flags);
+    [DllImport("libc")] static extern int dup2(int from, int to);
+    [DllImport("libc")] static extern int close(int fd);
+
+    // the file dialogs (stubs/win32 Comdlg32) read the chosen paths from fd 0, one a line
+    protected void Paths(params string[] lines)
+    {
+        string f = Path.Combine(dir, "stdin");
+        File.WriteAllLines(f, lines);
+        int fd = open(f, 0);
+        dup2(fd, 0);
+        close(fd);
     }
 
     protected static void Frames(int n)

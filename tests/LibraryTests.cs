@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -8,10 +7,6 @@ using Xunit;
 
 public class LibraryTests : GameTest
 {
-    [DllImport("libc")] static extern int dup(int fd);
-    [DllImport("libc")] static extern int dup2(int fd, int to);
-    [DllImport("libc")] static extern int close(int fd);
-
     MotionLibTable Lib => Find<MotionLibTable>();
     MotionGroup Mg => main.mg;
     MotionList Ml => main.motionList;
@@ -26,18 +21,10 @@ public class LibraryTests : GameTest
         return p;
     }
 
-    // the file dialog reads the chosen path from fd 0
     void Pick(string path, GameObject button)
     {
-        string t = Path.GetTempFileName();
-        File.WriteAllText(t, path + "\n");
-        int old = dup(0);
-        using (FileStream f = File.OpenRead(t))
-            dup2((int)f.SafeFileHandle.DangerousGetHandle(), 0);
+        Paths(path);
         UICamera.Click(button);
-        dup2(old, 0);
-        close(old);
-        File.Delete(t);
         Frames(3);
     }
 

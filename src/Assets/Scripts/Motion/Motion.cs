@@ -88,7 +88,8 @@ public class Motion : MonoBehaviour
 
     void OnDisable()
     {
-        ml.RemoveFromCurrentSelected(this);
+        if (ml != null)//未Init的(如组项拖动件里的)不是列表中的帧
+            ml.RemoveFromCurrentSelected(this);
     }
 
     //绑定到时间输入框(UIInput)的onSubmit
@@ -108,6 +109,8 @@ public class Motion : MonoBehaviour
 
     public void SetMotionMoved()
     {
+        if (ml == null)
+            return;
         ml.Sort();
         List<Transform> after = ml.GetAllMotionTransforms();
         if (!after.SequenceEqual(preOrder))
