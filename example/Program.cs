@@ -207,6 +207,9 @@ public static class Host
         Set(b, "gamepbj3D", new System.Collections.Generic.List<GameObject> { rig });
         b.cameraTarget = new GameObject("CameraTarget").AddComponent<TweenPosition>().transform;
         b.cameraTarget.GetComponent<TweenPosition>().enabled = false;
+        Field<Transform>(b, "modelParent", "ModelParent").position = b.cameraTarget.position = new Vector3(100, 0, 0);
+        Set(b, "modelMotion", UnityEngine.Object.FindObjectOfType<ModelViewControl>().gameObject);
+        Set(b, "cameraModelMotion", UnityEngine.Camera.main.gameObject);
         b.showComponents = Add<ShowComponentsInfo>("ShowComponents", b.transform);
         b.slider = Add<UISlider>("Slider", b.transform);
         b.slider.value = 0;
