@@ -20,6 +20,8 @@ public abstract class GameTest : IDisposable
             Copy(Path.Combine(AppContext.BaseDirectory, d), Path.Combine(dir, d));
         Environment.CurrentDirectory = dir;
         Engine.Reset();
+        foreach (string f in new[] { "json", "currentLanguage" })//a new run loads the language anew
+            typeof(Language).GetField(f, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, f == "json" ? null : string.Empty);
         Host.Register(new RobotDeviceList(robot));
         SceneManager.LoadSceneAsync("Splash");
         Until(() => (main = UnityEngine.Object.FindObjectOfType<Main>()) != null);
