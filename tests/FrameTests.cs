@@ -1,0 +1,179 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class FrameTests : GameTest
+{
+    MotionList ml { get { return main.motionList; } }
+    List<Motion> Ms { get { return ml.Motions; } }
+
+    void Tool(string b) { Click(Find<MotionTools>(), b); }
+    void Pose(int a) { main.motorList.GetMotorList()[0].slider.value = (a + 90) / 180f; Engine.Frame(); }
+    Motion New(int a) { Pose(a); Tool("New"); return Ms.Last(); }
+    int[] A() { return Ms.Select(m => m.GetAngles()[0]).ToArray(); }
+    void Sel(Motion m, KeyCode k = KeyCode.None) { Input.SetKey(k, true); Click(m); Input.SetKey(k, false); }
+    void Menu(Motion m, string b)
+    {
+        Input.SetMouseButton(1, true);
+        UICamera.Press(m.gameObject, true);
+        Input.SetMouseButton(1, false);
+        UICamera.Press(m.gameObject, false);
+        Engine.Frame();
+        Click(main.dcl, "RightClickMenu/" + b);
+    }
+    static string Num(Motion m) { return Field<UILabel>(m, "numLab").text; }
+    static Texture Tex(Motion m) { return Field<UITexture>(m, "tex").mainTexture; }
+    static Color Bg(Motion m) { return Field<UISprite>(m, "bg").color; }
+    static void Time(Motion m, string run) { UIInput i = m.runTimeLab.GetComponent<UIInput>(); i.value = run; i.Submit(); }
+
+    [Fact]
+    public void NewFrameTakesMotorAnglesAtEndNumberedWithPicture()
+    {
+        Motion a = New(30);
+        Time(a, "400");
+        Motion b = New(-20);
+        Assert.Equal(new[] { 30, -20 }, A());
+        Assert.Equal(new[] { "1", "2" }, Ms.Select(Num));
+        Assert.NotNull(Tex(b));
+        Assert.Equal(new[] { 400, 0 }, b.GetTime());
+    }
+
+    [Fact]
+    public void InsertLandsAfterSelectedOrBeforeAfterRightClicked()
+    {
+        New(10); Motion b = New(20);
+        Sel(Ms[0]);
+        Pose(30); Tool("Insert");
+        Pose(40); Menu(b, "InsertPrevious");
+        Pose(50); Menu(b, "InsertAfter");
+        Assert.Equal(new[] { 10, 30, 40, 20, 50 }, A());
+        Assert.Equal("5", Num(Ms[4]));
+    }
+
+    [Fact]
+    public void ModifySetsSelectedOrRightClickedToMotorAngles()
+    {
+        New(10); New(20); New(30);
+        Sel(Ms[0]); Sel(Ms[1], KeyCode.LeftControl);
+        Pose(50); Tool("EditMotion");
+        Assert.Equal(new[] { 50, 50, 30 }, A());
+        Pose(60); Menu(Ms[2], "Edit");
+        Assert.Equal(new[] { 50, 50, 60 }, A());
+    }
+
+    [Fact]
+    public void DeleteByButtonKeyAndMenu()
+    {
+        New(10); New(20); New(30); New(40);
+        Sel(Ms[0]); Tool("Delete");
+        Sel(Ms[0]); Input.SetKey(KeyCode.Delete, true); Engine.Frame(); Input.SetKey(KeyCode.Delete, false);
+        Menu(Ms[1], "Delete");
+        Assert.Equal(new[] { 30 }, A());
+        Assert.Equal("1", Num(Ms[0]));
+    }
+
+    [Fact]
+    public void CopyAndPasteByKeysButtonAndMenu()
+    {
+        Motion a = New(10); Time(a, "300"); New(20);
+        Sel(a);
+        Engine.SendKey(KeyCode.C, EventModifiers.Control); Engine.Frame();
+        Engine.SendKey(KeyCode.V, EventModifiers.Control); Engine.Frame();
+        Assert.Equal(new[] { 10, 10, 20 }, A());
+        Assert.Equal(new[] { 300, 0 }, Ms[1].GetTime());
+        Assert.Same(Tex(a), Tex(Ms[1]));
+        Sel(Ms[2]); Tool("Copy");
+        Menu(a, "PastPrevious");
+        Menu(Ms[3], "Copy");
+        Menu(a, "PastAfter");
+        Assert.Equal(new[] { 20, 10, 20, 10, 20 }, A());
+    }
+
+    [Fact]
+    public void SelectByClickCtrlAndShift()
+    {
+        New(10); New(20); New(30); New(40);
+        Pose(0);
+        Sel(Ms[1]);
+        Assert.Equal(20, main.motorList.GetMotorAngles()[0]);
+        Assert.Equal(Motion.selectColor, Bg(Ms[1]));
+        Sel(Ms[3], KeyCode.LeftControl);
+        Assert.Equal(new[] { Ms[1], Ms[3] }, ml.CurrentSelected);
+        Sel(Ms[0], KeyCode.LeftShift);
+        Assert.Equal(Ms.Take(4).ToArray(), ml.CurrentSelected.OrderBy(m => Ms.IndexOf(m)));
+        Sel(Ms[2]);
+        Assert.Equal(new[] { Ms[2] }, ml.CurrentSelected);
+        Assert.Equal(Motion.norColor, Bg(Ms[0]));
+    }
+
+    [Fact]
+    public void DragReordersAndUndoRestores()
+    {
+        New(10); New(20); New(30);
+        UICamera.Drag(Ms[0].gameObject, new Vector2(200, 0), null); Engine.Frame();
+        Assert.Equal(new[] { 20, 10, 30 }, A());
+        Assert.Equal("2", Num(Ms[1]));
+        Tool("Undo");
+        Assert.Equal(new[] { 10, 20, 30 }, A());
+        Tool("Redo");
+        Assert.Equal(new[] { 20, 10, 30 }, A());
+    }
+
+    [Fact]
+    public void UndoAndRedoEachCommand()
+    {
+        New(10); New(20);
+        Sel(Ms[0]); Pose(30); Tool("Insert");
+        Sel(Ms[2]); Pose(40); Tool("EditMotion");
+        Sel(Ms[0]); Tool("Delete");
+        Sel(Ms[0]); Tool("Copy"); Menu(Ms[1], "PastAfter");
+        int[][] states = { new[] { 10 }, new[] { 10, 20 }, new[] { 10, 30, 20 }, new[] { 10, 30, 40 }, new[] { 30, 40 }, new[] { 30, 40, 30 } };
+        for (int i = 5; i > 0; i--) { Assert.Equal(states[i], A()); Tool("Undo"); }
+        Assert.Equal(states[0], A());
+        for (int i = 1; i < 6; i++) { Tool("Redo"); Assert.Equal(states[i], A()); }
+    }
+
+    [Fact]
+    public void SpeedSlowsRunAndApplySpeedWritesTimesUndoable()
+    {
+        New(10); New(20);
+        UISlider s = Find<MotionSpeed>().GetComponent<UISlider>();
+        s.value = 0;
+        Tool("Left/Run");
+        Frames(75);
+        Assert.Equal(Motion.runColor, Bg(Ms[0]));
+        Frames(30);
+        Assert.Equal(Motion.runColor, Bg(Ms[1]));
+        Tool("Left/StopMotion");
+        s.value = 1;
+        Menu(Ms[0], "ApplySpeen");
+        Assert.Equal(new[] { 500, 500 }, Ms.Select(m => m.GetTime()[0]));
+        Assert.Equal(0.5f, s.value);
+        Tool("Undo");
+        Assert.Equal(new[] { 1000, 1000 }, Ms.Select(m => m.GetTime()[0]));
+        Assert.Equal(1f, s.value);
+    }
+
+    [Fact]
+    public void RunTweensModelAndSendsFromFirstSelectedStopHalts()
+    {
+        Tool("Connect");
+        New(10); New(20); New(30);
+        Sel(Ms[1]); Pose(0);
+        Tool("Left/Run");
+        Assert.Equal(Motion.runColor, Bg(Ms[1]));
+        Assert.Equal(Motion.norColor, Bg(Ms[0]));
+        Frames(25);
+        float x = main.motorList.GetMotorList()[0].GetNode().axisTransform.localEulerAngles.x;
+        Assert.InRange(x, 5, 15);
+        Until(() => robot.Angle(1) == 110);
+        Tool("Left/StopMotion");
+        Assert.Equal(Motion.selectColor, Bg(Ms[1]));
+        Assert.False(Child(Find<MotionTools>(), "Left/StopMotion").activeSelf);
+        Frames(100);
+        Assert.Equal(20, main.motorList.GetMotorAngles()[0]);
+        Assert.Equal(110, robot.Angle(1));
+        Assert.Equal(Motion.norColor, Bg(Ms[2]));
+    }
+}
