@@ -176,4 +176,80 @@ public class FrameTests : GameTest
         Assert.Equal(110, robot.Angle(1));
         Assert.Equal(Motion.norColor, Bg(Ms[2]));
     }
+
+    [Fact]
+    public void UndoRestoresOrderAndSelectionNewCommandDropsRedo()
+    {
+        New(10); Motion b = New(20); New(30);
+        Sel(b); Tool("Delete");
+        Assert.Empty(ml.CurrentSelected);
+        Tool("Undo");
+        Assert.Equal(new[] { 10, 20, 30 }, A());
+        Assert.Equal(new[] { b }, ml.CurrentSelected);
+        UICamera.Drag(b.gameObject, new Vector2(10, 0), null); Engine.Frame();
+        Tool("Undo");
+        Assert.Equal(new[] { 10, 20 }, A());
+        New(40); Tool("Redo");
+        Assert.Equal(new[] { 10, 20, 40 }, A());
+        for (int i = 0; i < 4; i++) Tool("Undo");
+        Tool("Redo");
+        Assert.Equal(new[] { 10 }, A());
+    }
+
+    [Fact]
+    public void PasteGreyedOutUntilCopiedAndKeepsOrder()
+    {
+        Motion a = New(10); New(20); New(30);
+        Sel(a);
+        Engine.SendKey(KeyCode.V, EventModifiers.Control); Engine.Frame();
+        Menu(a, "PastAfter");
+        UILabel l = Child(main.dcl, "RightClickMenu/PastAfter").GetComponent<UILabel>();
+        Assert.Equal(Color.gray, l.color);
+        Assert.False(l.GetComponent<BoxCollider>().enabled);
+        Assert.Equal(3, Ms.Count);
+        Sel(Ms[2], KeyCode.LeftControl); Tool("Copy");
+        Menu(Ms[1], "PastAfter");
+        Assert.Equal(new[] { 10, 20, 10, 30, 30 }, A());
+        Assert.True(l.GetComponent<BoxCollider>().enabled);
+        Menu(Ms[0], "PastPrevious");
+        Assert.Equal(new[] { 10, 30, 10, 20, 10, 30, 30 }, A());
+    }
+
+    [Fact]
+    public void NothingSelectedDoesNothingAndSelectionBranches()
+    {
+        New(10); New(20); New(30);
+        Sel(Ms[0]); Sel(Ms[0]);
+        Assert.Empty(ml.CurrentSelected);
+        Pose(50);
+        Tool("Delete"); Tool("EditMotion"); Tool("Insert");
+        Input.SetKey(KeyCode.Delete, true); Engine.Frame(); Input.SetKey(KeyCode.Delete, false);
+        Assert.Equal(new[] { 10, 20, 30 }, A());
+        Sel(Ms[1], KeyCode.LeftShift);
+        Assert.Equal(Ms.Take(2), ml.CurrentSelected);
+        Sel(Ms[1], KeyCode.LeftControl);
+        Assert.Equal(new[] { Ms[0] }, ml.CurrentSelected);
+        Sel(Ms[2], KeyCode.LeftShift); Sel(Ms[1]);
+        Assert.Equal(new[] { Ms[1] }, ml.CurrentSelected);
+        Tool("Undo");
+        Assert.Equal(new[] { 10, 20 }, A());
+    }
+
+    [Fact]
+    public void TimeInputRejectsBadValuesAndRunWaits()
+    {
+        Motion a = New(10); New(20);
+        foreach (string t in new[] { "-5", "x" }) Time(a, t);
+        Assert.Equal(new[] { 1000, 0 }, a.GetTime());
+        UIInput w = a.waitTimeLab.GetComponent<UIInput>(); w.value = "500"; w.Submit();
+        Tool("Left/Run");
+        Assert.Equal(Motion.runColor, Bg(a));
+        Frames(70);
+        Assert.Equal(Motion.runColor, Bg(a));
+        Frames(10);
+        Assert.Equal(Motion.runColor, Bg(Ms[1]));
+        Frames(60);
+        Assert.Equal(Motion.norColor, Bg(Ms[1]));
+        Assert.False(Child(Find<MotionTools>(), "Left/StopMotion").activeSelf);
+    }
 }
