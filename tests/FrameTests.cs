@@ -19,6 +19,7 @@ public class FrameTests : GameTest
         UICamera.Press(m.gameObject, true);
         Input.SetMouseButton(1, false);
         UICamera.Press(m.gameObject, false);
+        UICamera.Click(m.gameObject);
         Engine.Frame();
         Click(main.dcl, "RightClickMenu/" + b);
     }
@@ -58,18 +59,21 @@ public class FrameTests : GameTest
         Sel(Ms[0]); Sel(Ms[1], KeyCode.LeftControl);
         Pose(50); Tool("EditMotion");
         Assert.Equal(new[] { 50, 50, 30 }, A());
+        Texture t = Tex(Ms[2]);
         Pose(60); Menu(Ms[2], "Edit");
+        Assert.NotSame(t, Tex(Ms[2]));
         Assert.Equal(new[] { 50, 50, 60 }, A());
     }
 
     [Fact]
     public void DeleteByButtonKeyAndMenu()
     {
-        New(10); New(20); New(30); New(40);
+        New(10); New(20); New(30); New(40); New(50);
         Sel(Ms[0]); Tool("Delete");
         Sel(Ms[0]); Input.SetKey(KeyCode.Delete, true); Engine.Frame(); Input.SetKey(KeyCode.Delete, false);
-        Menu(Ms[1], "Delete");
-        Assert.Equal(new[] { 30 }, A());
+        Sel(Ms[0]); Sel(Ms[2], KeyCode.LeftControl);
+        Menu(Ms[0], "Delete");
+        Assert.Equal(new[] { 40 }, A());
         Assert.Equal("1", Num(Ms[0]));
     }
 
@@ -185,6 +189,7 @@ public class FrameTests : GameTest
         Assert.Empty(ml.CurrentSelected);
         Tool("Undo");
         Assert.Equal(new[] { 10, 20, 30 }, A());
+        Assert.Equal(new[] { "1", "2", "3" }, Ms.Select(Num));
         Assert.Equal(new[] { b }, ml.CurrentSelected);
         UICamera.Drag(b.gameObject, new Vector2(10, 0), null); Engine.Frame();
         Tool("Undo");
@@ -251,5 +256,15 @@ public class FrameTests : GameTest
         Frames(60);
         Assert.Equal(Motion.norColor, Bg(Ms[1]));
         Assert.False(Child(Find<MotionTools>(), "Left/StopMotion").activeSelf);
+    }
+
+    [Fact]
+    public void NewListAfterDeleteAndUndoClearsHiddenFrames()
+    {
+        New(10); New(20); New(30);
+        Sel(Ms[0]); Tool("Delete"); Tool("Undo"); Tool("Undo");
+        Click(Find<MotionTools>(), "NewList"); Click(main.dcl, "SaveConfirm/No"); Frames(2);
+        Assert.Empty(Ms);
+        Assert.False(ml.IsChanged);
     }
 }

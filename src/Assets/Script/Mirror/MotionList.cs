@@ -664,7 +664,7 @@ public class MotionList : MonoBehaviour
         motionFilePath = string.Empty;
         foreach (Transform tr in grid.transform)
         {
-            tr.GetComponentInChildren<UITexture>().mainTexture = null;
+            tr.GetComponentInChildren<UITexture>(true).mainTexture = null;
             Destroy(tr.gameObject);
         }
         Resources.UnloadUnusedAssets();
