@@ -194,6 +194,23 @@ public class LibraryTests : GameTest
     }
 
     [Fact]
+    public void SavingAGroupDraggedFromTheLibraryGivesItTheSavedFile()
+    {
+        UICamera.Drag(LibItem("wave"), Vector2.zero, Mg.gameObject);
+        Frames(3);
+        DoubleClick(Child(Groups[0], "bg"));
+        UIInput t = Ml.Motions[0].runTimeLab.GetComponent<UIInput>();
+        t.value = "700";
+        t.Submit();
+        Click(Find<MotionTools>(), "SaveFile");
+        Field<UIInput>(Child(main.dcl, "InputName").GetComponent<InputNameDialog>(), "input").value = "mywave";
+        Click(main.dcl, "InputName/OK");
+        Frames(3);
+        Assert.Equal(MotionLibTable.UserLibDir + "/mywave.svp", Groups[0].FilePath);
+        Assert.Equal(700, Groups[0].GetMts()[0].times[0]);
+    }
+
+    [Fact]
     public void CustomOrderIsNaturalOrByChosenTimeAndBaseByTime()
     {
         Svp("walk10");

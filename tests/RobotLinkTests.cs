@@ -67,7 +67,7 @@ public class RobotLinkTests : GameTest
     {
         robot.Plugged = false;
         Click(Tools, "Connect");
-        Assert.Null(Sprite);
+        Assert.Empty(Sprite);
         Pose(0, 1);
         Assert.Equal("180", M(0).motorAngleLab.text);
         Assert.Equal(90, robot.Angle(1));

@@ -298,7 +298,8 @@ namespace UnityEngine
                     {
                         var t = f.FieldType;
                         if (f.GetValue(c) != null) continue;
-                        if (t.IsArray) f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
+                        if (t == typeof(string)) f.SetValue(c, "");
+                        else if (t.IsArray) f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
                         else if (IsList(t)) f.SetValue(c, Activator.CreateInstance(t));
                         else if ((t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t)) && !t.IsAbstract)
                         {

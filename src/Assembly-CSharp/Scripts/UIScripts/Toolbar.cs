@@ -27,7 +27,9 @@ public class Toolbar : MonoBehaviour {
         File.WriteAllText(path, json);
         if (ml.CurrentLib != null)
             FindObjectOfType<MotionLibTable>().RefreshFromMotionList(ml.CurrentLib, ms);
-        m.mg.RefreshGroupFromMotionList(path, ms);
+        //组里由同一文件拖入的动作(tempPath)也随之更新
+        string from = ml.CurrentMgi != null ? ml.CurrentMgi.tempPath : ml.CurrentLib != null ? ml.CurrentLib.FilePath : null;
+        m.mg.RefreshGroupFromMotionList(path, ms, string.IsNullOrEmpty(from) ? null : from);
         ml.IsChanged = false;
         RefreshTitle();
         Action a = SaveFinishAction;
