@@ -13,8 +13,6 @@ public class UIGrid : MonoBehaviour {
     public float cellHeight = 200f;
     public bool animateSmoothly = false;
 
-    public bool repositionNow { set { if (value) enabled = true; } }
-
     protected virtual void Start() { Reposition(); enabled = false; }
 
     protected virtual void Update() { Reposition(); enabled = false; }

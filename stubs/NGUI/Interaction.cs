@@ -36,20 +36,15 @@ public class EventDelegate {
         if (d == null) list.Add(d = new EventDelegate(callback));
         return d;
     }
-
-    public static void Add(List<EventDelegate> list, EventDelegate ev) { if (!list.Contains(ev)) list.Add(ev); }
-
-    public static void Set(List<EventDelegate> list, Callback callback) { list.Clear(); Add(list, callback); }
 }
 
 public class UIEventListener : MonoBehaviour {
     public delegate void VoidDelegate(GameObject go);
     public delegate void BoolDelegate(GameObject go, bool state);
-    public VoidDelegate onClick, onDoubleClick;
+    public VoidDelegate onClick;
     public BoolDelegate onPress, onHover, onTooltip;
 
     void OnClick() { onClick?.Invoke(gameObject); }
-    void OnDoubleClick() { onDoubleClick?.Invoke(gameObject); }
     void OnPress(bool b) { onPress?.Invoke(gameObject, b); }
     void OnHover(bool b) { onHover?.Invoke(gameObject, b); }
     void OnTooltip(bool b) { onTooltip?.Invoke(gameObject, b); }
@@ -111,8 +106,8 @@ public class UIButton : MonoBehaviour {
     bool mOver, mDown;
 
     public string normalSprite { get { return mNormal; } set { mNormal = value; if (!mOver && !mDown) SetSprite(value); } }
-    public string hoverSprite { get { return mHover; } set { mHover = value; if (mOver && !mDown) SetSprite(value); } }
-    public string pressedSprite { get { return mPressed; } set { mPressed = value; if (mDown) SetSprite(value); } }
+    public string hoverSprite { set { mHover = value; if (mOver && !mDown) SetSprite(value); } }
+    public string pressedSprite { set { mPressed = value; if (mDown) SetSprite(value); } }
 
     void SetSprite(string s) {
         UISprite sp = GetComponent<UISprite>();
@@ -130,7 +125,7 @@ public class UIProgressBar : MonoBehaviour {
     [SerializeField] float mAlpha = 1f;
     bool mStarted;
 
-    public float alpha { get { return mAlpha; } set { mAlpha = value; } }
+    public float alpha { get { return mAlpha; } }
 
     public float value {
         get { return mValue; }
@@ -150,7 +145,7 @@ public class UISlider : UIProgressBar { }
 public class UIScrollBar : UISlider { }
 
 public class UIScrollView : MonoBehaviour {
-    public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
+    public enum Movement { Horizontal, Vertical, Unrestricted }
     public Movement movement = Movement.Horizontal;
     public float scrollWheelFactor = 0.25f;
     public UIProgressBar horizontalScrollBar;

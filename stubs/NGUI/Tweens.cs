@@ -57,7 +57,6 @@ public class TweenAlpha : UITweener {
     public float from = 1f, to = 1f;
     UIRect rect { get { return GetComponentInChildren<UIRect>(true); } }
     public float value {
-        get { return rect != null ? rect.alpha : 1f; }
         set { if (rect != null) rect.alpha = value; }
     }
     protected override void OnUpdate(float f) { value = Mathf.Lerp(from, to, f); }

@@ -384,8 +384,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime => Engine.dt;
-        public static float unscaledDeltaTime => Engine.dt;
-        public static float time => (float)Engine.now;
         public static float realtimeSinceStartup => (float)Engine.now;
     }
 
@@ -400,7 +398,6 @@ namespace UnityEngine
             if (a is Func<GameObject> f) Engine.assets[path] = a = Engine.Prefab(f);
             return (Object)a;
         }
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true, progress = 1 };
     }
 }

@@ -14,18 +14,16 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, Delete = 127,
-        KeypadEnter = 271, UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
-        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        Mouse0 = 323, Mouse1, Mouse2
+        None = 0,
+        C = 99, V = 118, Delete = 127,
+        RightShift = 303, LeftShift, RightControl, LeftControl,
+        Mouse0 = 323
     }
 
-    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, Ignore = 11, Used = 12 }
+    public enum EventType { KeyDown = 4, Repaint = 7, Used = 12 }
 
     [Flags]
-    public enum EventModifiers { None = 0, Shift = 1, Control = 2, Alt = 4, Command = 8, Numeric = 16, CapsLock = 32, FunctionKey = 64 }
+    public enum EventModifiers { None = 0, Control = 2 }
 
     public class Event
     {
@@ -60,12 +58,7 @@ namespace UnityEngine
         static Dictionary<string, string> D => d ??= File.Exists(Path) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Path)) : new Dictionary<string, string>();
         static void Set(string key, string value) { D[key] = value; Save(); }
         public static string GetString(string key, string defaultValue = "") => D.TryGetValue(key, out var v) ? v : defaultValue;
-        public static int GetInt(string key, int defaultValue = 0) => D.TryGetValue(key, out var v) ? int.Parse(v) : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0) => D.TryGetValue(key, out var v) ? float.Parse(v, System.Globalization.CultureInfo.InvariantCulture) : defaultValue;
         public static void SetString(string key, string value) => Set(key, value);
-        public static void SetInt(string key, int value) => Set(key, value.ToString());
-        public static void SetFloat(string key, float value) => Set(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        public static bool HasKey(string key) => D.ContainsKey(key);
         public static void Save() => File.WriteAllText(Path, JsonSerializer.Serialize(D));
         internal static void Clear() => d = null;
     }
@@ -132,16 +125,16 @@ namespace UnityEngine
     public static class Application
     {
         public static string streamingAssetsPath => Environment.CurrentDirectory + "/StreamingAssets";
-        public static string productName { get; set; } = "RobotMotionEditor";
+        public static string productName { get; } = "RobotMotionEditor";
     }
 
     public static class Screen
     {
-        public static int width { get; set; } = 1600;
-        public static int height { get; set; } = 900;
+        public static int width { get; } = 1600;
+        public static int height { get; } = 900;
     }
 
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGBA32 = 4 }
 
     public class Texture : Object
     {
@@ -183,7 +176,7 @@ namespace UnityEngine
                 return null;
             }
         }
-        public float fieldOfView { get; set; } = 60;
+        public float fieldOfView { get; } = 60;
         public RenderTexture targetTexture { get; set; }
         public Rect pixelRect => new Rect(0, 0, targetTexture?.width ?? Screen.width, targetTexture?.height ?? Screen.height);
         public void Render() { }

@@ -20,14 +20,11 @@ namespace UnityEngine
         static bool Dead(Object o) => o is null || o.dead;
         public static bool operator ==(Object a, Object b) => a is null ? Dead(b) : b is null ? Dead(a) : ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !Dead(o);
         public override bool Equals(object o) => o is Object x ? this == x : o is null && dead;
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => $"{name} ({GetType().FullName})";
         public static void Destroy(Object obj) => Engine.doomed.Add(obj);
-        public static void DestroyImmediate(Object obj) => Engine.Kill(obj);
         public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent);
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
@@ -40,7 +37,6 @@ namespace UnityEngine
         internal List<Component> comps = new List<Component>();
         internal bool self = true, asset;
         public Transform transform { get; }
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             n = name;
@@ -48,7 +44,6 @@ namespace UnityEngine
             comps.Add(transform);
             Engine.roots.Add(transform);
         }
-        public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool activeSelf => self;
@@ -71,7 +66,6 @@ namespace UnityEngine
         }
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => comps.FirstOrDefault(type.IsInstanceOfType);
-        public T[] GetComponents<T>() => comps.OfType<T>().ToArray();
         IEnumerable<T> Down<T>(bool inc) => inc || activeInHierarchy ? Engine.Tree(this, inc).SelectMany(g => g.comps.OfType<T>()) : new T[0];
         IEnumerable<T> Up<T>(bool inc)
         {
@@ -81,7 +75,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) => Down<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Down<T>(includeInactive).ToArray();
         public T GetComponentInParent<T>() => Up<T>(false).FirstOrDefault();
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => Up<T>(includeInactive).ToArray();
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             if (!activeInHierarchy) return;
@@ -97,15 +90,9 @@ namespace UnityEngine
         internal bool woke, started, on = true;
         public GameObject gameObject => go;
         public Transform transform => go.transform;
-        public string tag { get => go.tag; set => go.tag = value; }
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => go.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.SendMessage(methodName, value, options);
     }
 
     public class Behaviour : Component
@@ -132,8 +119,6 @@ namespace UnityEngine
             return Engine.StartRoutine(this, (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }), methodName);
         }
         public void StopCoroutine(string methodName) => Engine.Stop(this, c => c.name == methodName);
-        public void StopCoroutine(IEnumerator routine) => Engine.Stop(this, c => c.e == routine);
-        public void StopCoroutine(Coroutine routine) => Engine.Stop(this, c => c == routine);
         public void StopAllCoroutines() => Engine.Stop(this, c => true);
         public static void print(object message) => Debug.Log(message);
     }
@@ -158,7 +143,6 @@ namespace UnityEngine
             get => p == null ? localRotation : p.rotation * localRotation;
             set => localRotation = p == null ? value : Quaternion.Inverse(p.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => p == null ? localScale : Vector3.Scale(p.lossyScale, localScale);
         public Vector3 InverseTransformPoint(Vector3 position) => worldToLocalMatrix.MultiplyPoint3x4(position);
         public Transform root => p == null ? this : p.root;
