@@ -79,6 +79,7 @@ public class FileTests : GameTest
         Assert.Equal(new[] { "0,0,0,0,0,0", "-30,0,30,0,0,-50" }, Angles(ml.Motions.Select(m => m.GetAngles())));
         Assert.Equal(new[] { 800, 500 }, ml.Motions[1].GetTime());
         Assert.Equal(f, ml.motionFilePath);
+        Assert.Equal("机器人动作编辑器 - bow", Field<UILabel>(Find<Title>(), "titleLab").text);
     }
 
     [Fact]
