@@ -250,7 +250,7 @@ namespace UnityEngine
             return d;
         }
 
-        internal static Object Clone(Object original, Transform parent)
+        internal static Object Clone(Object original)
         {
             var map = new Dictionary<Object, Object>();
             var pairs = new List<Component>();
@@ -281,7 +281,6 @@ namespace UnityEngine
             root.n += "(Clone)";
             foreach (var c in pairs)
                 foreach (var f in Fields(c.GetType())) f.SetValue(map[c], Copy(f.GetValue(c), map));
-            if (parent != null) root.transform.SetParent(parent, false);
             Activated(root, true);
             return map[original];
         }

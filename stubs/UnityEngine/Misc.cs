@@ -56,9 +56,8 @@ namespace UnityEngine
         static Dictionary<string, string> d;
         static string Path => System.IO.Path.Combine(Environment.CurrentDirectory, "PlayerPrefs.json");
         static Dictionary<string, string> D => d ??= File.Exists(Path) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Path)) : new Dictionary<string, string>();
-        static void Set(string key, string value) { D[key] = value; Save(); }
         public static string GetString(string key, string defaultValue = "") => D.TryGetValue(key, out var v) ? v : defaultValue;
-        public static void SetString(string key, string value) => Set(key, value);
+        public static void SetString(string key, string value) { D[key] = value; Save(); }
         public static void Save() => File.WriteAllText(Path, JsonSerializer.Serialize(D));
         internal static void Clear() => d = null;
     }
@@ -67,8 +66,7 @@ namespace UnityEngine
     {
         public static string ToJson(object obj, bool prettyPrint = false) =>
             To(obj, obj.GetType()).ToJsonString(new JsonSerializerOptions { WriteIndented = prettyPrint, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-        public static object FromJson(string json, Type type) => From(JsonNode.Parse(json), type);
+        public static T FromJson<T>(string json) => (T)From(JsonNode.Parse(json), typeof(T));
 
         static JsonNode To(object v, Type t)
         {
