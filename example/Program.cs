@@ -31,6 +31,7 @@ public static class Host
         {
             Motor m = New<Motor>("Motor");
             Listen(Field<UISlider>(m, "slider", "Slider").onChange, m, "OnSliderValueChanged");
+            Field<UISprite>(m, "bg", "bg").alpha = 0;
             return m.gameObject;
         });
         Resources.Register("Prefab/Motion", () =>
@@ -124,7 +125,7 @@ public static class Host
         Set(mg, "stop", Button(mg, "StopGroup", mg, "Stop"));
 
         MotionTools tools = New<MotionTools>("MotionTools");
-        Button(tools, "NewList", null, null, () => global::Main.GetMain().toolbar.New());
+        Set(tools, "newList", Button(tools, "NewList", null, null, () => global::Main.GetMain().toolbar.New()));
         foreach (string pair in ("newMotionBtn:New saveBtn:EditMotion deleteBtn:Delete saveAs:SaveAs save:SaveFile copy:Copy " +
             "reset:Reset read:Read outage:AllOutage insert:Insert connect:Connect calibration:Calibration undo:Undo redo:Redo").Split(' '))
             Field<UISprite>(tools, pair.Split(':')[0], pair.Split(':')[1]).gameObject.AddComponent<UIButton>();
@@ -136,14 +137,21 @@ public static class Host
                 Set(tools, f, s);
         }
         Set(ml, "stop", Get(tools, "stop"));
+        ((UISprite)Get(tools, "stop")).gameObject.SetActive(false);
         foreach (string pair in "leftGroupAdd:Add leftGroupDelete:Delete leftGroupRun:Run leftGroupStop:StopGroup".Split(' '))
             Set(tools, pair.Split(':')[0], mg.transform.Find(pair.Split(':')[1]).GetComponent<UISprite>());
         UIWidget power = Add<UIWidget>("Power", tools.transform);
-        Set(tools, "powerTa", power.gameObject.AddComponent<TweenAlpha>());
-        Set(tools, "powerTc", power.gameObject.AddComponent<TweenScale>());
-        power.GetComponent<TweenAlpha>().enabled = power.GetComponent<TweenScale>().enabled = false;
+        power.alpha = 0;
+        TweenAlpha ta = power.gameObject.AddComponent<TweenAlpha>();
+        TweenScale tc = power.gameObject.AddComponent<TweenScale>();
+        ta.from = 0;
+        tc.from = Vector3.zero;
+        Set(tools, "powerTa", ta);
+        Set(tools, "powerTc", tc);
+        ta.enabled = tc.enabled = false;
         foreach (string f in new[] { "power", "power2" })
             Field<UISprite>(tools, f, f, power.transform).color = Color.black;
+        Field<UILabel>(tools, "powerLab", "powerLab", power.transform);
 
         MotionLibTable lib = New<MotionLibTable>("MotionLibTable");
         Field<UISprite>(lib, "defaultLib", "Default_Icon");

@@ -7,6 +7,7 @@ public class RobotLinkTests : GameTest
     MotionTools Tools => Find<MotionTools>();
     UILabel Power => Field<UILabel>(Tools, "powerLab");
     string Sprite => Child(Tools, "Connect").GetComponent<UIButton>().normalSprite;
+    float Battery => Child(Tools, "Power").GetComponent<UIWidget>().alpha;
     Motor M(int i) => main.motorList.GetMotorList()[i];
     Vector3 Joint(int i) => M(i).GetNode().axisTransform.localEulerAngles;
 
@@ -42,8 +43,12 @@ public class RobotLinkTests : GameTest
         Click(Tools, "Connect");
         Assert.Equal("Connect", Sprite);
         Until(() => Power.text == "100%");
+        Engine.Frame(1);
+        Assert.Equal(1, Battery);
         Click(Tools, "Connect");
         Assert.Equal("Disconnect", Sprite);
+        Engine.Frame(1);
+        Assert.Equal(0, Battery);
         Pose(0, 1);
         Assert.Equal(90, robot.Angle(1));
     }
@@ -77,6 +82,8 @@ public class RobotLinkTests : GameTest
         Pose(0, 0.75f);
         robot.Plugged = false;
         Until(() => Sprite == "Disconnect");
+        Engine.Frame(1);
+        Assert.Equal(0, Battery);
         Pose(0, 0);
         Assert.Equal(135, robot.Angle(1));
     }

@@ -12,6 +12,9 @@ public class StartTests : GameTest
         Assert.Equal(6, motors.Count);
         Assert.Equal("左肩", motors[0].motorNameLab.text);
         Assert.All(motors, m => Assert.Equal("90", m.motorAngleLab.text));
+        Assert.All(motors, m => Assert.Equal(0, m.bg.alpha));
+        Assert.Equal(0, Child(Find<MotionTools>(), "Power").GetComponent<UIWidget>().alpha);
+        Assert.False(Child(Find<MotionTools>(), "Left/StopMotion").activeSelf);
         Assert.Equal(new[] { 0, 0, 0, 0, 0, 0 }, main.motorList.GetMotorAngles());
         Assert.Equal(Quaternion.identity.eulerAngles, motors[5].GetNode().axisTransform.localEulerAngles);
         var lib = Field<UIGrid>(Find<MotionLibTable>(), "grid").GetChildList();
@@ -59,6 +62,8 @@ public class TooltipTests : GameTest
         Assert.Equal("添加动作帧", tip.text);
         UICamera.Hover(add, false);
         Assert.Equal(string.Empty, tip.text);
+        UICamera.Hover(Child(Find<MotionTools>(), "NewList"), true);
+        Assert.Equal("新建", tip.text);
 
         Click(Find<Toolbar>(), "Build");
         UICamera.Hover(Child(Find<Build>(), "Next"), true);
