@@ -128,6 +128,8 @@ public class LibraryTests : GameTest
         Frames(3);
         string w = Language.GetString("wave");
         Assert.Equal(new[] { "jump", w }, GroupNames);
+        RightClick(Child(Groups[0], "bg"));
+        Assert.False(Child(main.dcl, "GroupRightClickMenu/PastAfter").GetComponent<BoxCollider>().enabled);
         GroupMenu(Groups[0], "Copy");
         GroupMenu(Groups[1], "PastAfter");
         GroupMenu(Groups[0], "PastPrevious");

@@ -307,7 +307,8 @@ namespace UnityEngine
                             if (v == null && t.Assembly != typeof(Engine).Assembly)
                             {
                                 var all = scope.SelectMany(r => Tree(r, true)).SelectMany(o => o.comps).Where(t.IsInstanceOfType).Take(2).ToList();
-                                if (all.Count == 1) v = all[0];
+                                if (all.Count != 1) continue;
+                                v = all[0];
                             }
                             if (v == null)
                             {
