@@ -73,8 +73,13 @@ public class FileTests : GameTest
     public void OpenLoadsASvpFile()
     {
         string f = dir + "/Motions/Humanoid/Base/bow.svp";
+        Two();
+        ml.IsChanged = true;
         Paths(f);
         Click(Find<Toolbar>(), "Open");
+        Assert.True(Find<SaveConfirmDialog>().gameObject.activeInHierarchy);
+        Assert.Equal(2, ml.Motions.Count);
+        Click(Find<SaveConfirmDialog>(), "No");
         Frames(3);
         Assert.Equal(new[] { "0,0,0,0,0,0", "-30,0,30,0,0,-50" }, Angles(ml.Motions.Select(m => m.GetAngles())));
         Assert.Equal(new[] { 800, 500 }, ml.Motions[1].GetTime());
@@ -187,6 +192,7 @@ public class FileTests : GameTest
     public void EditTableSetsTheTypedValueOnOK()
     {
         Two();
+        ml.IsChanged = false;
         Click(Find<Toolbar>(), "Edit");
         MotionTableEdit t = Find<MotionTableEdit>();
         List<EditMotionItem> rows = Field<List<EditMotionItem>>(t, "emis");
@@ -199,6 +205,8 @@ public class FileTests : GameTest
         Frames(2);
         Assert.Equal(new[] { 0, 30, -20, 0, 0, 5 }, ml.Motions[0].GetAngles());
         Assert.False(main.dcl.gameObject.activeSelf);
+        Click(Find<Toolbar>(), "New");
+        Assert.True(Find<SaveConfirmDialog>().gameObject.activeInHierarchy);
     }
 
     [Fact]

@@ -111,6 +111,7 @@ public class LibraryTests : GameTest
         Assert.Equal(new[] { 30, 40, 50, 60, 70, 80 }, Real(Ml.Motions.Single()));
         Assert.Equal(p, Ml.motionFilePath);
         Assert.Equal(LibItem("jump").GetComponent<MotionLib>(), Ml.CurrentLib);
+        Assert.Equal("机器人动作编辑器 - jump", Field<UILabel>(Find<Title>(), "titleLab").text);
         RightClick(LibItem("jump"));
         Click(main.dcl, "LibRightClickMenu/ItemPart/Delete");
         Click(main.dcl, "LibRightClickMenu/ConfirmPart/ConfirmDelete");
@@ -193,6 +194,18 @@ public class LibraryTests : GameTest
         Frames(3);
         Assert.Contains("\"runTime\":\"900\"", File.ReadAllText(p));
         Assert.Equal(900, Groups[0].GetMts()[0].times[0]);
+
+        Tab("Default_Icon");//jump's grid item now shows a base motion
+        GameObject other = Field<UIGrid>(Lib, "grid").transform.GetChild(0).gameObject;
+        string otherFile = other.GetComponent<MotionLib>().FilePath, before = File.ReadAllText(otherFile);
+        t.value = "300";
+        t.Submit();
+        Click(Find<MotionTools>(), "SaveFile");
+        Frames(3);
+        Assert.Contains("\"runTime\":\"300\"", File.ReadAllText(p));
+        Assert.Equal(before, File.ReadAllText(otherFile));
+        DoubleClick(other);
+        Assert.Equal(JsonUtility.FromJson<MotionData>(before).Frame.Length, Ml.Motions.Count);
     }
 
     [Fact]

@@ -128,6 +128,7 @@ public class MotionLib : MonoBehaviour
         }
         CommandManager.AddCommand(new NewMotionCommand(angles, ml.GetAllMotionTransforms(), bytes, times, mts));
         ml.IsChanged = false;
+        FindObjectOfType<Title>().RefreshTitleName();
     }
 
     void OnDragStart()

@@ -25,10 +25,12 @@ public class Toolbar : MonoBehaviour {
         while (e.MoveNext())
             yield return e.Current;
         File.WriteAllText(path, json);
-        if (ml.CurrentLib != null)
-            FindObjectOfType<MotionLibTable>().RefreshFromMotionList(ml.CurrentLib, ms);
+        //库项已被刷新成别的动作时不再是这个文件
+        MotionLib lib = ml.CurrentLib != null && ml.CurrentLib.FilePath == path ? ml.CurrentLib : null;
+        if (lib != null)
+            FindObjectOfType<MotionLibTable>().RefreshFromMotionList(lib, ms);
         //组里由同一文件拖入的动作(tempPath)也随之更新
-        string from = ml.CurrentMgi != null ? ml.CurrentMgi.tempPath : ml.CurrentLib != null ? ml.CurrentLib.FilePath : null;
+        string from = ml.CurrentMgi != null ? ml.CurrentMgi.tempPath : lib != null ? lib.FilePath : null;
         m.mg.RefreshGroupFromMotionList(path, ms, string.IsNullOrEmpty(from) ? null : from);
         ml.IsChanged = false;
         RefreshTitle();
@@ -44,8 +46,12 @@ public class Toolbar : MonoBehaviour {
 
     public void New() {
         MotionList ml = Main.GetMain().motionList;
-        Action a = () => { ml.Clear(); RefreshTitle(); };
-        if (ml.IsChanged) {
+        Confirm(() => { ml.Clear(); RefreshTitle(); });
+    }
+
+    //列表有改动时先问是否保存
+    void Confirm(Action a) {
+        if (Main.GetMain().motionList.IsChanged) {
             Main.GetMain().dcl.Show("SaveConfirm", null);
             FindObjectOfType<SaveConfirmDialog>().SetAction(a);
         } else {
@@ -54,7 +60,7 @@ public class Toolbar : MonoBehaviour {
     }
 
     public void Open() {
-        Main.GetMain().fcl.OpenJsonFile(OpenFrom);
+        Confirm(() => Main.GetMain().fcl.OpenJsonFile(OpenFrom));
     }
 
     IEnumerator OpenFrom(string path) {

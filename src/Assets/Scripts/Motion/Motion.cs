@@ -155,6 +155,7 @@ public class Motion : MonoBehaviour
         this.angles = (int[])angles.Clone();
         if (capture)
             ml.CaptureByCamera(this);
+        ml.IsChanged = true;
     }
 
     public int[] GetTime()
