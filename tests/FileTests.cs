@@ -94,9 +94,12 @@ public class FileTests : GameTest
         File.WriteAllText(Svp("x"), File.ReadAllText(dir + "/Motions/Humanoid/Base/bow.svp").Replace("Humanoid", "Dog"));
         Toolbar bar = Find<Toolbar>();
         Paths(Svp("x"), "");
+        ml.IsChanged = true;
         Click(bar, "Open");
+        Click(Find<SaveConfirmDialog>(), "No");
         Frames(3);
         ShowMsgDialog msg = Find<ShowMsgDialog>();
+        Assert.True(msg.gameObject.activeInHierarchy);
         Assert.Equal(Language.GetString("showMsgErrFile"), Field<UILabel>(msg, "msg").text);
         Assert.Equal(2, ml.Motions.Count);
         Click(msg, "OK");

@@ -64,6 +64,7 @@ public class Toolbar : MonoBehaviour {
     }
 
     IEnumerator OpenFrom(string path) {
+        yield return null; //等保存确认框关闭后再读
         Main m = Main.GetMain();
         MotionList ml = m.motionList;
         MotionData md = JsonUtility.FromJson<MotionData>(File.ReadAllText(path));
