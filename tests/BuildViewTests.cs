@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using UnityEngine;
 using UnityStandardAssets.Cameras;
 using Xunit;
@@ -25,8 +27,15 @@ public class BuildViewTests : GameTest
     public void OpenShowsStepZeroAndCloseBringsBackTheModel()
     {
         GameObject model = Find<ModelViewControl>().gameObject, cam = Camera.main.gameObject;
-        Open();
+        string m = dir + "/StreamingAssets/Build/Humanoid.m";//another model's parts, a camera of distance only
+        File.WriteAllText(m, File.ReadAllText(m).Replace("<Type>Humanoid</Type>", "<Type>Other</Type>").Replace("<Camera>5,0,15</Camera>", "<Camera>5</Camera>"));
+        foreach (string t in new[] { "Body", "Servo", "Arm", "Head" })
+            Resources.Register("Model/Other/Build/Prefab/" + t, () => new GameObject(t));
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { Open(); } finally { CultureInfo.CurrentCulture = culture; }
         Assert.Equal("0 / 5", Step);
+        Assert.Equal(-0.5f, X(2));
         Assert.True(Part(6).gameObject.activeInHierarchy);
         Assert.True(b.freeLookCamera.gameObject.activeSelf);
         Assert.False(model.activeSelf || cam.activeSelf);
@@ -75,7 +84,12 @@ public class BuildViewTests : GameTest
     [Fact]
     public void AutoPlayRunsToTheEndAndPauses()
     {
-        Open();
+        Click(Find<Toolbar>(), "Build");
+        b = Find<Build>();
+        Click(b, "Play");//while the parts still load
+        Frames(20);
+        Assert.Equal("0 / 5", Step);
+        Assert.True(b.freeLookCamera.gameObject.activeSelf);
         Click(b, "Play");
         Assert.Equal("1 / 5", Step);
         Run(2.5f);

@@ -63,6 +63,7 @@ public class FileTests : GameTest
         InputNameDialog d = Name("bow");
         Assert.Equal(1, Field<UIWidget>(d, "exists").alpha);
         Name(" ");
+        Name("a/b");
         Assert.Empty(Directory.GetFiles(MotionLibTable.UserLibDir));
         Assert.True(d.gameObject.activeInHierarchy);
         Click(d, "Cancel");

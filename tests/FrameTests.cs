@@ -37,6 +37,7 @@ public class FrameTests : GameTest
         Assert.Equal(new[] { 30, -20 }, A());
         Assert.Equal(new[] { "1", "2" }, Ms.Select(Num));
         Assert.NotNull(Tex(b));
+        Assert.Null(RenderTexture.active);
         Assert.Equal(new[] { 400, 0 }, b.GetTime());
     }
 

@@ -95,6 +95,12 @@ public class LibraryTests : GameTest
         string n = Path.GetFileNameWithoutExtension(c).Substring(7);
         Until(() => File.ReadAllText(c).Length > 0);
         Assert.Equal("const unsigned short " + n + "[2][8] = {\n{2,8,0,0,0,0,0,0},\n{30,40,50,60,70,80,200,0}\n};", File.ReadAllText(c));
+        Svp("bow");//a custom motion named as a base one gets a C file of its own
+        Restart();
+        Until(() => Directory.GetFiles(CDir, "bow_rmb*.c").Length == 1);
+        File.WriteAllText(c, "");
+        Restart();
+        Until(() => File.ReadAllText(c).Length > 0);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -65,6 +66,13 @@ public class RobotLinkTests : GameTest
         Until(() => Power.text == "11%");
         Color c = Field<UISprite>(Tools, "power2").color;
         Assert.Equal(Color.red, new Color(c.r, c.g, c.b));
+        Assert.Equal(0, Power.alpha);//the flash's hidden half
+        typeof(Robot.RobotDevice).GetField("battery", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(robot, 420.0);
+        Thread.Sleep(2000);//the link asks for the battery after a second's quiet
+        Engine.Frame();
+        Assert.Equal("100%", Power.text);
+        Assert.Equal(1, Power.alpha);
+        Assert.Equal(Color.black, Field<UISprite>(Tools, "power").color);
     }
 
     [Fact]

@@ -1,9 +1,17 @@
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class StartTests : GameTest
 {
+    //the user32 stand-in's display: Splash asks its size through "user32", places the window through "user32.dll"
+    [DllImport("user32")] static extern void SetScreenSize(int w, int h);
+    [DllImport("user32.dll")] static extern void GetWindowPlace(int[] place);
+
     [Fact]
     public void SplashLeadsToMainWithMotorsModelLibraryAndLabels()
     {
@@ -21,6 +29,28 @@ public class StartTests : GameTest
         Assert.Equal(new[] { "bow", "wave" }, lib.Select(t => t.name).OrderBy(n => n));
         Assert.Equal("文件", Field<UILabel>(Find<Language>(), "file").text);
         Assert.Equal("机器人动作编辑器", Field<UILabel>(Find<Title>(), "titleLab").text);
+
+        string xml = dir + "/StreamingAssets/Robot.xml";
+        File.WriteAllText(xml, File.ReadAllText(xml).Replace("picScale=\"1,1,1\"", "picScale=\"0.5,0.5,0.5\""));
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        SetScreenSize(1600, 1200);
+        try
+        {
+            SceneManager.LoadSceneAsync("Splash");
+            Main old = main;
+            Until(() => (main = Find<Main>()) != old && main != null);
+            int[] place = new int[4];
+            GetWindowPlace(place);
+            Assert.Equal(new[] { 1440, 810 }, place.Skip(2));
+            Frames(3);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+            SetScreenSize(1920, 1080);
+        }
+        Assert.Equal(Vector3.one * 0.5f, main.GetPicScale());
     }
 }
 

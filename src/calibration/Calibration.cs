@@ -49,7 +49,8 @@ public class Calibration : MonoBehaviour {
         if (currentSelected == null) {
             return;
         }
-        int v = int.Parse(fixedAngleLab.value);
+        int v;
+        if (!int.TryParse(fixedAngleLab.value, out v)) v = int.Parse(currentSelected.fixedAngle.text);
         if (v < min) {
             slider.value = 0;
             fixedAngleLab.value = min.ToString();
@@ -66,10 +67,14 @@ public class Calibration : MonoBehaviour {
         if (currentSelected == null) {
             return;
         }
-        int v = int.Parse(minLab.value);
+        int v;
+        if (!int.TryParse(minLab.value, out v)) {
+            v = min;
+            minLab.value = min.ToString();
+        }
         if (v < 0) {
             minLab.value = "0";
-        } else if (v > max) {
+        } else if (v >= max) {
             minLab.value = (max - 1).ToString();
         } 
         min = int.Parse(minLab.value);
@@ -81,10 +86,14 @@ public class Calibration : MonoBehaviour {
         if (currentSelected == null) {
             return;
         }
-        int v = int.Parse(maxLab.value);
+        int v;
+        if (!int.TryParse(maxLab.value, out v)) {
+            v = max;
+            maxLab.value = max.ToString();
+        }
         if (v > 360) {
             maxLab.value = "360";
-        } else if (v < min) {
+        } else if (v <= min) {
             maxLab.value = (min + 1).ToString();
         } 
         max = int.Parse(maxLab.value);
@@ -162,7 +171,7 @@ public class Calibration : MonoBehaviour {
             maxLab.value = max.ToString();
             d = max - min;
             slider.value = (fix - min) * 1.0f / d;
-            picModel.mainTexture = Resources.Load("Pic\\ModelPic\\" + Main.GetMain().GetRobotName() + "\\" + currentSelected.boneName) as Texture2D;
+            picModel.mainTexture = Resources.Load("Pic/ModelPic/" + Main.GetMain().GetRobotName() + "/" + currentSelected.boneName) as Texture2D;
         } else {
             idLab.text = "ID:";
             oriAngle.text = "0";
@@ -170,7 +179,7 @@ public class Calibration : MonoBehaviour {
             minLab.value = "0";
             maxLab.value = "0";
             slider.value = 0.5f;
-            picModel.mainTexture = Resources.Load("Pic\\ModelPic\\" + Main.GetMain().GetRobotName() + "\\no") as Texture2D;
+            picModel.mainTexture = Resources.Load("Pic/ModelPic/" + Main.GetMain().GetRobotName() + "/no") as Texture2D;
         }
     }
 

@@ -51,15 +51,15 @@ public class Splash : MonoBehaviour {
         float w = 1600;
         float h = 900;
         //根据屏幕比例设置窗体大小为屏幕的0.9，窗体比例保持16:9
-        if (screenRate >= 1) {
+        if (screenRate >= 16f / 9) {
             h = y * 0.9f;
             w = h / 9 * 16;
         } else {
             w = x * 0.9f;
             h = w / 16 * 9;
         }
-        screenPosition = new Rect((x - Screen.width) / 2,
-                           (y - Screen.height) / 2, (int)w, (int)h);       //设置窗体偏移量至屏幕中间
+        screenPosition = new Rect((x - (int)w) / 2,
+                           (y - (int)h) / 2, (int)w, (int)h);       //设置窗体偏移量至屏幕中间
 
         IntPtr handle = FindWindow("UnityWndClass", Application.productName);
         Handle = handle;

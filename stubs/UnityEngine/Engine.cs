@@ -389,11 +389,10 @@ namespace UnityEngine
 
     public static class Resources
     {
-        public static void Register(string path, Func<GameObject> build) => Engine.assets[path.Replace('\\', '/')] = build;
-        public static void Register(string path, Object asset) => Engine.assets[path.Replace('\\', '/')] = asset;
+        public static void Register(string path, Func<GameObject> build) => Engine.assets[path] = build;
+        public static void Register(string path, Object asset) => Engine.assets[path] = asset;
         public static Object Load(string path)
         {
-            path = path.Replace('\\', '/');
             if (!Engine.assets.TryGetValue(path, out var a)) return null;
             if (a is Func<GameObject> f) Engine.assets[path] = a = Engine.Prefab(f);
             return (Object)a;

@@ -4,8 +4,13 @@
 
 static intptr_t style;
 static int place[4];
+static int screen[2] = { 1920, 1080 };
 
-int GetSystemMetrics(int i) { return i == 0 ? 1920 : i == 1 ? 1080 : 0; }
+/* the host sets the display's size and reads where the window was put */
+void SetScreenSize(int w, int h) { screen[0] = w; screen[1] = h; }
+void GetWindowPlace(int *out) { memcpy(out, place, sizeof place); }
+
+int GetSystemMetrics(int i) { return i == 0 || i == 1 ? screen[i] : 0; }
 
 intptr_t FindWindow(const char *cls, const char *name) { return cls && !strcmp(cls, "UnityWndClass"); }
 

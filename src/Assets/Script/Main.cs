@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -95,7 +96,7 @@ public class Main : MonoBehaviour
     private Vector3 ParseV3(string s)
     {
         string[] v = s.Split(',');
-        return new Vector3(float.Parse(v[0]), float.Parse(v[1]), float.Parse(v[2]));
+        return new Vector3(float.Parse(v[0], CultureInfo.InvariantCulture), float.Parse(v[1], CultureInfo.InvariantCulture), float.Parse(v[2], CultureInfo.InvariantCulture));
     }
 
     public string GetRobotName()

@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 
 public class InputNameDialog : MonoBehaviour {
@@ -14,7 +15,7 @@ public class InputNameDialog : MonoBehaviour {
 
     public void OK() {
         string name = input.value.Trim();
-        if (name == string.Empty)
+        if (name == string.Empty || name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
             return;
         MotionLibTable lib = FindObjectOfType<MotionLibTable>();
         if (lib.CheckSameName(name)) {

@@ -124,7 +124,8 @@ public class MotionLibTable : MonoBehaviour
         {
             if (c.Contains("_rma") || c.Contains("_rmb"))
             {
-                dict.Add(Path.GetFileName(c).Split(this.split, StringSplitOptions.None)[0], c);
+                string[] parts = Path.GetFileName(c).Split(this.split, StringSplitOptions.None);
+                dict.Add(parts[0] + this.split[0] + parts[1][0], c);
             }
         }
 
@@ -134,9 +135,10 @@ public class MotionLibTable : MonoBehaviour
             {
                 string path = Path.GetFileName(motions[i]);
                 string temp = path.Substring(0, path.Length - 4);
-                if (dict.ContainsKey(temp))
+                string key = temp + (i >= split ? "_rmb" : "_rma");
+                if (dict.ContainsKey(key))
                 {
-                    path = dict[temp];
+                    path = dict[key];
                 }
                 else if (i >= split)
                 {
@@ -150,7 +152,9 @@ public class MotionLibTable : MonoBehaviour
                 string name = Path.GetFileName(path);
                 name = name.Substring(0, name.Length - 2).Split(this.split, StringSplitOptions.None)[1];
 
-                File.WriteAllText(path, Load(motions[i], name));
+                string content = Load(motions[i], name);
+                if (content != null)
+                    File.WriteAllText(path, content);
             }
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.IO;
 using UnityEngine;
@@ -243,15 +244,15 @@ public class Build : MonoBehaviour
             else if (count == 3)
             {
                 string[] position = node.InnerText.Split(',');
-                distance = float.Parse(position[0]) + fixDistance;
+                distance = float.Parse(position[0], CultureInfo.InvariantCulture) + fixDistance;
                 oriDistance = distance;
                 if (position.Length > 1)
                 {
                     yield return null;
-                    freeLookCamera.localEulerAngles = new Vector3(freeLookCamera.localEulerAngles.x, float.Parse(position[1]), freeLookCamera.localEulerAngles.z);
-                    pivot.localEulerAngles = new Vector3(float.Parse(position[2]), pivot.localEulerAngles.y, pivot.localEulerAngles.z);
+                    freeLookCamera.localEulerAngles = new Vector3(freeLookCamera.localEulerAngles.x, float.Parse(position[1], CultureInfo.InvariantCulture), freeLookCamera.localEulerAngles.z);
+                    pivot.localEulerAngles = new Vector3(float.Parse(position[2], CultureInfo.InvariantCulture), pivot.localEulerAngles.y, pivot.localEulerAngles.z);
                 }
-                oriRotate = new Vector3[] { new Vector3(0, float.Parse(position[1]), 0), new Vector3(float.Parse(position[2]), 0, 0) };
+                oriRotate = new Vector3[] { new Vector3(0, freeLookCamera.localEulerAngles.y, 0), new Vector3(pivot.localEulerAngles.x, 0, 0) };
                 count++;
                 continue;
             }
@@ -264,7 +265,7 @@ public class Build : MonoBehaviour
             }
             step -= skipNum;
             string cameraAngle = xl.GetAttribute("CameraAngle");
-            float size = float.Parse(xl.GetAttribute("Size")) + fixDistance;
+            float size = float.Parse(xl.GetAttribute("Size"), CultureInfo.InvariantCulture) + fixDistance;
             string description = string.Empty;
             if (xl.HasAttribute("Description"))
             {
@@ -280,9 +281,9 @@ public class Build : MonoBehaviour
                 XmlNodeList com = n.ChildNodes;
                 string type = com.Item(0).InnerText;
                 string[] temp = com.Item(2).InnerText.Split(',');
-                Vector3 from = new Vector3(float.Parse(temp[0]), float.Parse(temp[1]), float.Parse(temp[2]));
+                Vector3 from = new Vector3(float.Parse(temp[0], CultureInfo.InvariantCulture), float.Parse(temp[1], CultureInfo.InvariantCulture), float.Parse(temp[2], CultureInfo.InvariantCulture));
                 temp = com.Item(3).InnerText.Split(',');
-                Vector3 to = new Vector3(float.Parse(temp[0]), float.Parse(temp[1]), float.Parse(temp[2]));
+                Vector3 to = new Vector3(float.Parse(temp[0], CultureInfo.InvariantCulture), float.Parse(temp[1], CultureInfo.InvariantCulture), float.Parse(temp[2], CultureInfo.InvariantCulture));
                 if (!shows.ContainsKey(step))
                 {
                     List<int> lis = new List<int>();
@@ -312,17 +313,21 @@ public class Build : MonoBehaviour
                 else
                 {
                     temp = com.Item(1).InnerText.Split(',');
-                    Vector3 position = new Vector3(float.Parse(temp[0]), float.Parse(temp[1]), float.Parse(temp[2]));
+                    Vector3 position = new Vector3(float.Parse(temp[0], CultureInfo.InvariantCulture), float.Parse(temp[1], CultureInfo.InvariantCulture), float.Parse(temp[2], CultureInfo.InvariantCulture));
                     temp = com.Item(4).InnerText.Split(',');
-                    Vector3 rotate = new Vector3(float.Parse(temp[0]), float.Parse(temp[1]), float.Parse(temp[2]));
+                    Vector3 rotate = new Vector3(float.Parse(temp[0], CultureInfo.InvariantCulture), float.Parse(temp[1], CultureInfo.InvariantCulture), float.Parse(temp[2], CultureInfo.InvariantCulture));
                     temp = com.Item(5).InnerText.Split(',');
-                    Vector3 scale = new Vector3(float.Parse(temp[0]), float.Parse(temp[1]), float.Parse(temp[2]));
+                    Vector3 scale = new Vector3(float.Parse(temp[0], CultureInfo.InvariantCulture), float.Parse(temp[1], CultureInfo.InvariantCulture), float.Parse(temp[2], CultureInfo.InvariantCulture));
 
                     GameObject comp = null;
                     string path = string.Empty;
                     if (modelType.Equals(Main.GetMain().GetRobotName()))
                     {
                         path = "Model/" + Main.GetMain().GetRobotName() + "/Build/Prefab/" + type;
+                    }
+                    else
+                    {
+                        path = "Model/" + modelType + "/Build/Prefab/" + type;
                     }
                     comp = UnityEngine.Object.Instantiate(Resources.Load(path)) as GameObject;
                     comp.transform.parent = modelParent.transform;
@@ -579,7 +584,7 @@ public class Build : MonoBehaviour
             btn.hoverSprite = "暂停_手滑";
             btn.normalSprite = "暂停";
             btn.pressedSprite = "暂停";
-            StopAllCoroutines();
+            StopCoroutine("AutomaticPlay");
             StartCoroutine("AutomaticPlay");
         }
         else if (auto.spriteName.Equals("暂停_手滑"))
@@ -590,7 +595,7 @@ public class Build : MonoBehaviour
             btn.hoverSprite = "插放_手滑";
             btn.normalSprite = "插放";
             btn.pressedSprite = "插放_按住";
-            StopAllCoroutines();
+            StopCoroutine("AutomaticPlay");
         }
     }
 
@@ -662,8 +667,8 @@ public class Build : MonoBehaviour
         string[] cameraanddis = cameraInfo[num].Split(split, StringSplitOptions.None);
         string[] cameraAngle = cameraanddis[0].Split(',');
         msgLab.text = Language.GetString(cameraanddis[2]);
-        float pivotTo = float.Parse(cameraAngle[1]);
-        float freeTo = float.Parse(cameraAngle[0]);
+        float pivotTo = float.Parse(cameraAngle[1], CultureInfo.InvariantCulture);
+        float freeTo = float.Parse(cameraAngle[0], CultureInfo.InvariantCulture);
         if (pivotTo != pivotFrom || freeTo != freeFrom || distance != pcfwc.closestDistance)
         {
             freeLookCameraTR.ResetToBeginning();

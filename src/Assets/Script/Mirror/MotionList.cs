@@ -807,6 +807,8 @@ public class MotionList : MonoBehaviour
         screenShot.Apply();
 
         Camera.main.targetTexture = null;
+        RenderTexture.active = null;
+        Destroy(rt);
 
         m.SetTexture(screenShot);
     }

@@ -122,9 +122,9 @@ public class MotionTableEdit : MonoBehaviour
             }
         }
 
-        if (go != null)
+        for (int i = 0; i < titleItems.Count; i++)
         {
-            go.GetComponentsInChildren<UISprite>()[1].alpha = 0;
+            titleItems[i].GetComponentsInChildren<UISprite>(true)[1].alpha = i == names.Length - 1 ? 0 : 1;
         }
 
         //设置文本
@@ -237,6 +237,8 @@ public class MotionTableEdit : MonoBehaviour
                 {
                     for (int i = 0; i < emis.Count; i++)
                     {
+                        if (!emis[i].gameObject.activeInHierarchy)
+                            continue;
                         UILabel ul = emis[i].GetLab(n);
                         if (!currentSelectLabs.Contains(ul))
                         {
@@ -339,6 +341,8 @@ public class MotionTableEdit : MonoBehaviour
         {
             for (int i = 0; i < emis.Count; i++)
             {
+                if (!emis[i].gameObject.activeInHierarchy)
+                    continue;
                 if (!currentSelectLabs.Contains(emis[i].GetLab(n)))
                     return false;
             }
@@ -371,6 +375,8 @@ public class MotionTableEdit : MonoBehaviour
         currentSelectLabs.Clear();
         for (int i = 0; i < emis.Count; i++)
         {
+            if (!emis[i].gameObject.activeInHierarchy)
+                continue;
             currentSelectLabs.AddRange(emis[i].SetSelect(true, -1));
         }
     }
@@ -383,6 +389,8 @@ public class MotionTableEdit : MonoBehaviour
         currentSelectLabs.Clear();
         for (int i = 0; i < emis.Count; i++)
         {
+            if (!emis[i].gameObject.activeInHierarchy)
+                continue;
             currentSelectLabs.AddRange(emis[i].InvertSelect());
         }
     }
@@ -466,6 +474,8 @@ public class MotionTableEdit : MonoBehaviour
 
     public void Apply()
     {
+        if (!int.TryParse(input.value, out _))
+            return;
         switch (UIToggle.GetActiveToggle(1).name)
         {
             case "+":

@@ -209,9 +209,10 @@ public class MotionTools : MonoBehaviour
             }
             else if (temp > 0.2f)
             {
-                if (power.color.Equals(Color.red))
+                if (new Color(power.color.r, power.color.g, power.color.b).Equals(Color.red))
                 {
                     StopCoroutine("PowerFlash");
+                    powerLab.alpha = 1;
 
                     power.color = Color.black;
                     power2.color = Color.black;

@@ -24,7 +24,7 @@ public class EditMotionItem : MonoBehaviour
         }
 
         labs.Clear();
-        labs.AddRange(GetComponentsInChildren<UILabel>());
+        labs.AddRange(GetComponentsInChildren<UILabel>(true));
 
         if (labs.Count >= angles.Count)
         {
@@ -113,7 +113,7 @@ public class EditMotionItem : MonoBehaviour
     {
         int[] temp = new int[angles.Count];
         int index = 0;
-        foreach (var item in labs)
+        foreach (var item in labs.GetRange(0, angles.Count))
         {
             int num = 0;
             if (!int.TryParse(item.text, out num))
