@@ -16,7 +16,7 @@ public class Splash : MonoBehaviour {
     const int SW_SHOWMINIMIZED = 2;
     private IntPtr Handle;
     [DllImport("user32.dll")]
-    private static extern IntPtr SetWindowLong(IntPtr hwnd, int _nIndex, int dwNewLong);
+    private static extern IntPtr SetWindowLong(IntPtr hwnd, int nIndex, int dwNewLong);
 
     [DllImport("user32.dll")]
     static extern bool SetWindowPos(IntPtr hWnd, int hWndInsertAfter, int X, int Y, int cx, int cy, uint uFlags);
@@ -31,7 +31,7 @@ public class Splash : MonoBehaviour {
     private bool load;
 
     void Start () {
-        RemoveBord();
+        RemoveBorder();
     }
 	
 	void Update () {
@@ -44,7 +44,7 @@ public class Splash : MonoBehaviour {
         bg.transform.localScale = Vector3.one * b;
     }
 
-    private void RemoveBord() {
+    private void RemoveBorder() {
         int x = GetSystemMetrics(SM_CXSCREEN);                                         //获取屏幕宽度
         int y = GetSystemMetrics(SM_CYSCREEN);                                      //获取屏幕高度
         float screenRate = x * 1f / y;
@@ -61,12 +61,11 @@ public class Splash : MonoBehaviour {
         screenPosition = new Rect((x - (int)w) / 2,
                            (y - (int)h) / 2, (int)w, (int)h);       //设置窗体偏移量至屏幕中间
 
-        IntPtr handle = FindWindow("UnityWndClass", Application.productName);
-        Handle = handle;
+        Handle = FindWindow("UnityWndClass", Application.productName);
         SetWindowLong(Handle, GWL_STYLE, WS_POPUP);
 
         SetWindowPos(Handle, 0, (int)screenPosition.x, (int)screenPosition.y, (int)w, (int)h, SWP_SHOWWINDOW);
-        bool isok = SetWindowPos(Handle, 0, (int)screenPosition.x, (int)screenPosition.y, (int)w, (int)h, SWP_SHOWWINDOW);
+        SetWindowPos(Handle, 0, (int)screenPosition.x, (int)screenPosition.y, (int)w, (int)h, SWP_SHOWWINDOW);
     }
 
     IEnumerator StartMain() {

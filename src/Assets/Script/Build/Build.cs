@@ -94,7 +94,7 @@ public class Build : MonoBehaviour
         currentStep = 0;
         press = false;
         first = true;
-        StartCoroutine(LoadXML2());
+        StartCoroutine(LoadXML());
 
         tpCameraTarget = cameraTarget.GetComponent<TweenPosition>();
         freeLookCameraTR = freeLookCamera.GetComponent<TweenRotation>();
@@ -199,7 +199,7 @@ public class Build : MonoBehaviour
         return bundlesMap[type];
     }
 
-    private IEnumerator LoadXML2()
+    private IEnumerator LoadXML()
     {
         modelParent.SetActive(false);
         yield return null;
@@ -216,7 +216,6 @@ public class Build : MonoBehaviour
         int skipNum = 0;
         int stepCount = 1;
         float time = Time.realtimeSinceStartup;
-        HashSet<int> showStep = new HashSet<int> { };
         foreach (XmlNode node in xnl)
         {
             if (count < 2)
@@ -231,7 +230,7 @@ public class Build : MonoBehaviour
                     string filePath = Application.streamingAssetsPath + "/Build/ShowWindowMsg.txt";
                     string xmlStr = File.ReadAllText(filePath);
                     ShowComponentsInfo showInfo = FindObjectOfType<ShowComponentsInfo>();
-                    showInfo.HandelShowWindowMsg(xmlStr);
+                    showInfo.HandleShowWindowMsg(xmlStr);
                 }
                 count++;
                 continue;
@@ -286,14 +285,13 @@ public class Build : MonoBehaviour
                 Vector3 to = new Vector3(float.Parse(temp[0], CultureInfo.InvariantCulture), float.Parse(temp[1], CultureInfo.InvariantCulture), float.Parse(temp[2], CultureInfo.InvariantCulture));
                 if (!shows.ContainsKey(step))
                 {
-                    List<int> lis = new List<int>();
                     HashSet<int> hashShow = new HashSet<int>();
                     foreach (string s in com.Item(6).InnerText.Split(','))
                     {
                         if (!s.Equals(string.Empty)) hashShow.Add(int.Parse(s));
                     }
                     shows.Add(step, new List<int>(hashShow));
-                    lis = new List<int>();
+                    List<int> lis = new List<int>();
                     foreach (string l in com.Item(7).InnerText.Split(','))
                     {
                         if (!l.Equals(string.Empty))
@@ -335,17 +333,16 @@ public class Build : MonoBehaviour
                     comp.transform.localEulerAngles = rotate;
                     comp.transform.localScale = scale;
 
-                    Components ces = comp.AddComponent<Components>();
+                    c = comp.AddComponent<Components>();
 
-                    ces.num = num;
-                    ces.Step = step;
-                    ces.Size = size;
-                    ces.Type = type;
-                    ces.Position = position;
-                    ces.Rotate = rotate;
-                    ces.ModelRotateTo = cameraAngle;
-                    c = ces;
-                    allComponents.Add(num, ces);
+                    c.num = num;
+                    c.Step = step;
+                    c.Size = size;
+                    c.Type = type;
+                    c.Position = position;
+                    c.Rotate = rotate;
+                    c.ModelRotateTo = cameraAngle;
+                    allComponents.Add(num, c);
 
                     float newTime = Time.realtimeSinceStartup;
                     if (newTime - time > 0.02f)
@@ -368,7 +365,6 @@ public class Build : MonoBehaviour
             maxStep = step > maxStep ? step : maxStep;
             count++;
             stepCount++;
-            float pg = count * 1f / xnl.Count;
         }
         modelParent.SetActive(true);
         NGUITools.SetChildLayer(modelParent.transform, 9);
@@ -428,7 +424,7 @@ public class Build : MonoBehaviour
             currentStep++;
             if (currentStep >= 1)
             {
-                SetCarmerTargetPosition();
+                SetCameraTargetPosition();
 
                 foreach (int num in allComponents.Keys)
                 {
@@ -473,9 +469,9 @@ public class Build : MonoBehaviour
             {
                 for (int i = 1; i <= maxStep; i++)
                 {
-                    foreach (Components ensi in runStep[i])
+                    foreach (Components component in runStep[i])
                     {
-                        ensi.gameObject.SetActive(true);
+                        component.gameObject.SetActive(true);
                     }
                 }
             }
@@ -504,21 +500,21 @@ public class Build : MonoBehaviour
             showComponents.Show(null);
             for (int i = 1; i < maxStep; i++)
             {
-                foreach (Components ensi in runStep[i])
+                foreach (Components component in runStep[i])
                 {
-                    ensi.ComeBack();
-                    ensi.gameObject.SetActive(true);
+                    component.ComeBack();
+                    component.gameObject.SetActive(true);
                 }
             }
         }
     }
 
-    private void SetCarmerTargetPosition()
+    private void SetCameraTargetPosition()
     {
         Vector3 temp = new Vector3();
-        foreach (Components ensi in runStep[currentStep])
+        foreach (Components component in runStep[currentStep])
         {
-            temp += ensi.transform.position;
+            temp += component.transform.position;
         }
         temp *= 1f / runStep[currentStep].Count;
         temp = new Vector3((float)Math.Round(temp.x, 1), (float)Math.Round(temp.y, 1), (float)Math.Round(temp.z, 1));
@@ -562,13 +558,13 @@ public class Build : MonoBehaviour
         }
         else if (currentStep > 1)
         {
-            foreach (Components ensi in runStep[currentStep--])
+            foreach (Components component in runStep[currentStep--])
             {
-                ensi.gameObject.SetActive(false);
+                component.gameObject.SetActive(false);
             }
-            foreach (Components ensi in runStep[currentStep--])
+            foreach (Components component in runStep[currentStep--])
             {
-                ensi.gameObject.SetActive(false);
+                component.gameObject.SetActive(false);
             }
             Next2();
         }
@@ -624,9 +620,9 @@ public class Build : MonoBehaviour
             progress = pro;
             for (int i = 1; i < maxStep; i++)
             {
-                foreach (Components ensi in runStep[i])
+                foreach (Components component in runStep[i])
                 {
-                    ensi.gameObject.SetActive((i < progress));
+                    component.gameObject.SetActive((i < progress));
                 }
             }
             if (progress > 0)
@@ -648,10 +644,10 @@ public class Build : MonoBehaviour
                 showComponents.Show(null);
                 for (int i = 1; i < maxStep; i++)
                 {
-                    foreach (Components ensi in runStep[i])
+                    foreach (Components component in runStep[i])
                     {
-                        ensi.ComeBack();
-                        ensi.gameObject.SetActive(true);
+                        component.ComeBack();
+                        component.gameObject.SetActive(true);
                     }
                 }
             }
@@ -664,9 +660,9 @@ public class Build : MonoBehaviour
 
     public void CameraTRPlay(int num)
     {
-        string[] cameraanddis = cameraInfo[num].Split(split, StringSplitOptions.None);
-        string[] cameraAngle = cameraanddis[0].Split(',');
-        msgLab.text = Language.GetString(cameraanddis[2]);
+        string[] cameraAndDistance = cameraInfo[num].Split(split, StringSplitOptions.None);
+        string[] cameraAngle = cameraAndDistance[0].Split(',');
+        msgLab.text = Language.GetString(cameraAndDistance[2]);
         float pivotTo = float.Parse(cameraAngle[1], CultureInfo.InvariantCulture);
         float freeTo = float.Parse(cameraAngle[0], CultureInfo.InvariantCulture);
         if (pivotTo != pivotFrom || freeTo != freeFrom || distance != pcfwc.closestDistance)

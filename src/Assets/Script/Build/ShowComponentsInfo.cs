@@ -8,7 +8,7 @@ public class ShowComponentsInfo : MonoBehaviour
     public UILabel infoLab;
     Dictionary<string, string> names = new Dictionary<string, string>();
 
-    public void HandelShowWindowMsg(string xml)
+    public void HandleShowWindowMsg(string xml)
     {
         XmlDocument doc = new XmlDocument();
         doc.LoadXml(xml);
