@@ -146,7 +146,7 @@ public class RightClickMenu : MonoBehaviour
     }
 
     public void ApplySpeen() {
-        CommandManager.AddCommand(new SpeedCommand(ml.Motions, ml.GetMultpile(), FindObjectOfType<MotionSpeed>()));
+        CommandManager.AddCommand(new SpeedCommand(ml.Motions, ml.GetMultiple(), FindObjectOfType<MotionSpeed>()));
         Hide();
     }
 }

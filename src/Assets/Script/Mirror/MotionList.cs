@@ -162,7 +162,7 @@ public class MotionList : MonoBehaviour
 
     private void EventCallBack(Event e)
     {
-        bool control = ((int)e.modifiers & (int)EventModifiers.Control) != 0;
+        bool control = (e.modifiers & EventModifiers.Control) != 0;
         if (!control)
             return;
 
@@ -224,9 +224,9 @@ public class MotionList : MonoBehaviour
 
             for (int i = first; i <= current; i++)
             {
-                Motion tempm = trs[i].GetComponent<Motion>();
-                currentSelected.Add(tempm);
-                tempm.SetSelect(true);
+                Motion motion = trs[i].GetComponent<Motion>();
+                currentSelected.Add(motion);
+                motion.SetSelect(true);
             }
 
         }
@@ -336,18 +336,18 @@ public class MotionList : MonoBehaviour
     {
         if (currentSelected.Count > 0 || ms != null)
         {
-            List<Motion> tempms = ms == null ? currentSelected : ms;
-            bool select = true;
-            for (int i = 0; i < tempms.Count; i++)
+            List<Motion> targets = ms == null ? currentSelected : ms;
+            bool allInactive = true;
+            for (int i = 0; i < targets.Count; i++)
             {
-                if (tempms[i].gameObject.activeInHierarchy)
+                if (targets[i].gameObject.activeInHierarchy)
                 {
-                    select = false;
+                    allInactive = false;
                 }
             }
-            if (!select)
+            if (!allInactive)
             {
-                CommandManager.AddCommand(new ModifyCommand(tempms, motorlist.GetMotorAngles()));
+                CommandManager.AddCommand(new ModifyCommand(targets, motorlist.GetMotorAngles()));
             }
         }
     }
@@ -356,19 +356,19 @@ public class MotionList : MonoBehaviour
     {
         if (currentSelected.Count > 0 || ms != null)
         {
-            List<Motion> tempms = ms == null ? currentSelected : ms;
-            bool select = true;
-            for (int i = 0; i < tempms.Count; i++)
+            List<Motion> targets = ms == null ? currentSelected : ms;
+            bool allInactive = true;
+            for (int i = 0; i < targets.Count; i++)
             {
-                if (tempms[i].gameObject.activeInHierarchy)
+                if (targets[i].gameObject.activeInHierarchy)
                 {
-                    select = false;
+                    allInactive = false;
                     break;
                 }
             }
-            if (!select)
+            if (!allInactive)
             {
-                CommandManager.AddCommand(new DeleteCommand(tempms, grid.GetChildList()));
+                CommandManager.AddCommand(new DeleteCommand(targets, grid.GetChildList()));
             }
         }
     }
@@ -413,12 +413,12 @@ public class MotionList : MonoBehaviour
     private List<Motion> SortMotion(List<Motion> ori)
     {
         List<Motion> ms = new List<Motion>();
-        List<Motion> temp = Motions;
-        for (int i = 0; i < temp.Count; i++)
+        List<Motion> all = Motions;
+        for (int i = 0; i < all.Count; i++)
         {
-            if (ori.Contains(temp[i]))
+            if (ori.Contains(all[i]))
             {
-                ms.Add(temp[i]);
+                ms.Add(all[i]);
             }
         }
         return ms;
@@ -586,8 +586,8 @@ public class MotionList : MonoBehaviour
                 break;
 
             int[] angles = m.GetAngles();
-            float[] time = m.GetTimeWithMultpile();
-            int[] realAngles = new int[angles.Length];
+            float[] time = m.GetTimeWithMultiple();
+            int[] realAngles;
             int[] ids = new int[angles.Length];
             int ii = 0;
 
@@ -715,7 +715,7 @@ public class MotionList : MonoBehaviour
 
     public IEnumerator HandleDataToJson(string name, List<Motion> ms, bool saveJpg, Action<float> SetProgress, Action<string> SetData)
     {
-        StringBuilder sb = new StringBuilder();
+        StringBuilder sb;
         List<MData> mdatas = new List<MData>();
 
         float t = Time.realtimeSinceStartup;
@@ -762,16 +762,16 @@ public class MotionList : MonoBehaviour
         return grid.GetChildList();
     }
 
-    public float GetMultpile()
+    public float GetMultiple()
     {
-        return motionSpeed.GetMultpile();
+        return motionSpeed.GetMultiple();
     }
 
     public void RefreshLanguage()
     {
         foreach (Transform item in grid.transform)
         {
-            item.GetComponent<Motion>().RefrshLanguage();
+            item.GetComponent<Motion>().RefreshLanguage();
         }
     }
 

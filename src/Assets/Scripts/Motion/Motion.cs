@@ -61,7 +61,7 @@ public class Motion : MonoBehaviour
                 break;
         }
         SetSelect(false);
-        RefrshLanguage();
+        RefreshLanguage();
     }
 
     void OnClick()
@@ -177,17 +177,17 @@ public class Motion : MonoBehaviour
             input.value = lab.text;
     }
 
-    public void SetMultpileTime(float multpile)
+    public void SetMultipleTime(float multiple)
     {
-        float s = MotionSpeed.TimeScale(multpile);
+        float s = MotionSpeed.TimeScale(multiple);
         int[] t = GetTime();
         SetTime(new int[] { (int)Math.Round(t[0] * s), (int)Math.Round(t[1] * s) });
     }
 
     //秒
-    public float[] GetTimeWithMultpile()
+    public float[] GetTimeWithMultiple()
     {
-        float s = MotionSpeed.TimeScale(ml.GetMultpile()) / 1000f;
+        float s = MotionSpeed.TimeScale(ml.GetMultiple()) / 1000f;
         int[] t = GetTime();
         return new float[] { t[0] * s, t[1] * s };
     }
@@ -212,7 +212,7 @@ public class Motion : MonoBehaviour
         return Convert.ToBase64String(GetTextureBytes());
     }
 
-    public void RefrshLanguage()
+    public void RefreshLanguage()
     {
         runLab.text = Language.GetString("runtime");
         waitLab.text = Language.GetString("waittime");

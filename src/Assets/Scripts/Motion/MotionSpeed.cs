@@ -14,19 +14,19 @@ public class MotionSpeed : MonoBehaviour
         slider.value = 0.5f;
     }
 
-    public float GetMultpile()
+    public float GetMultiple()
     {
         return slider.value;
     }
 
-    public void SetMultpile(float multpile)
+    public void SetMultiple(float multiple)
     {
-        slider.value = multpile;
+        slider.value = multiple;
     }
 
     //时间倍率：慢 x2，正常 x1，快 x0.5
-    public static float TimeScale(float multpile)
+    public static float TimeScale(float multiple)
     {
-        return (float)Math.Pow(2, 1 - 2 * multpile);
+        return (float)Math.Pow(2, 1 - 2 * multiple);
     }
 }

@@ -446,10 +446,10 @@ public class MotionTableEdit : MonoBehaviour
 
     public void OK()
     {
-        StartCoroutine(HideDely());
+        StartCoroutine(HideDelay());
     }
 
-    IEnumerator HideDely()
+    IEnumerator HideDelay()
     {
         bg.alpha = 0;
         yield return null;

@@ -192,13 +192,13 @@ public class MotionTools : MonoBehaviour
         hc.PowerRefreshAction += OnPowerRefresh;
     }
 
-    private void OnPowerRefresh(int obj)
+    private void OnPowerRefresh(int powerValue)
     {
-        float temp = (float)Math.Round((obj - 330) / 90f,2);
-        if (Mathf.Abs((temp * 100) - lastPower) > 1)
+        float level = (float)Math.Round((powerValue - 330) / 90f,2);
+        if (Mathf.Abs((level * 100) - lastPower) > 1)
         {
-            lastPower = temp * 100;
-            if (temp < 0.2f)
+            lastPower = level * 100;
+            if (level < 0.2f)
             {
                 if (power.color.Equals(Color.black))
                 {
@@ -207,7 +207,7 @@ public class MotionTools : MonoBehaviour
                     StartCoroutine("PowerFlash");
                 }
             }
-            else if (temp > 0.2f)
+            else if (level > 0.2f)
             {
                 if (new Color(power.color.r, power.color.g, power.color.b).Equals(Color.red))
                 {
@@ -218,16 +218,16 @@ public class MotionTools : MonoBehaviour
                     power2.color = Color.black;
                 }
             }
-            if (temp < 0)
+            if (level < 0)
             {
-                temp = 0;
+                level = 0;
             }
-            else if (temp > 1)
+            else if (level > 1)
             {
-                temp = 1;
+                level = 1;
             }
-            powerLab.text = (temp * 100).ToString() + "%";
-            power2.fillAmount = temp;
+            powerLab.text = (level * 100).ToString() + "%";
+            power2.fillAmount = level;
         }
     }
 
@@ -323,9 +323,9 @@ public class MotionTools : MonoBehaviour
 
     private void OnNewMotionClicked(GameObject go)
     {
-        int[][] ns = new int[1][];
-        ns[0] = motorList.GetMotorAngles();
-        CommandManager.AddCommand(new NewMotionCommand(ns, motionList.GetAllMotionTransforms(), null));
+        int[][] angles = new int[1][];
+        angles[0] = motorList.GetMotorAngles();
+        CommandManager.AddCommand(new NewMotionCommand(angles, motionList.GetAllMotionTransforms(), null));
     }
 
     private void OnModifyClicked(GameObject go)
@@ -364,8 +364,8 @@ public class MotionTools : MonoBehaviour
         {
             return;
         }
-        int[][] ns = new int[1][];
-        ns[0] = Main.GetMain().motorList.GetMotorAngles();
+        int[][] angles = new int[1][];
+        angles[0] = Main.GetMain().motorList.GetMotorAngles();
 
         int index = 0;
         List<Motion> all = motionList.Motions;
@@ -378,7 +378,7 @@ public class MotionTools : MonoBehaviour
             }
         }
 
-        CommandManager.AddCommand(new NewMotionCommand(ns, motionList.GetAllMotionTransforms(), new int[] { index }));
+        CommandManager.AddCommand(new NewMotionCommand(angles, motionList.GetAllMotionTransforms(), new int[] { index }));
     }
 
     private void OnTooltip(GameObject o, bool isHover)

@@ -15,7 +15,7 @@ public class CommandManager : MonoBehaviour
     public static void AddCommand(IBaseCommand command)
     {
         Drop(instance.redoList);
-        command.Excute();
+        command.Execute();
         instance.undoList.Add(command);
     }
 
@@ -44,16 +44,16 @@ public class CommandManager : MonoBehaviour
         Move(redoList, undoList, true);
     }
 
-    private void Move(List<IBaseCommand> from, List<IBaseCommand> to, bool excute)
+    private void Move(List<IBaseCommand> from, List<IBaseCommand> to, bool execute)
     {
         if (from.Count == 0)
             return;
         IBaseCommand c = from[from.Count - 1];
         from.RemoveAt(from.Count - 1);
-        if (excute)
-            c.Excute();
+        if (execute)
+            c.Execute();
         else
-            c.Unexcute();
+            c.Unexecute();
         to.Add(c);
         Main.GetMain().motionList.Sort();//恢复位置后重新排列、编号
     }

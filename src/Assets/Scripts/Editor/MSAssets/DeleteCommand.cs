@@ -45,7 +45,7 @@ public class DeleteCommand : IBaseCommand
         
     }
 
-    public override void Excute()
+    public override void Execute()
     {
         foreach (var item in ms)
         {
@@ -62,10 +62,10 @@ public class DeleteCommand : IBaseCommand
         }
         Main.GetMain().motionList.Sort();
 
-        base.Excute();
+        base.Execute();
     }
 
-    public override void Unexcute()
+    public override void Unexecute()
     {
         foreach (var item in ms)
         {
@@ -80,7 +80,7 @@ public class DeleteCommand : IBaseCommand
         {
             allMotionTs[i].localPosition = positions[i];
         }
-        base.Unexcute();
+        base.Unexecute();
     }
 
     

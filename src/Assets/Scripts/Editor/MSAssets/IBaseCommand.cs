@@ -1,10 +1,10 @@
 public abstract class IBaseCommand
 {
-    public virtual void Excute()
+    public virtual void Execute()
     {//Other command change motion list will effect
         Main.GetMain().motionList.IsChanged = true;
     }
-    public virtual void Unexcute()
+    public virtual void Unexecute()
     {
         Main.GetMain().motionList.IsChanged = true;
     }

@@ -29,7 +29,7 @@ public class ModifyCommand : IBaseCommand {
 
     }
 
-    public override void Excute()
+    public override void Execute()
     {
         foreach (var item in ms)
         {
@@ -38,15 +38,15 @@ public class ModifyCommand : IBaseCommand {
                 item.SaveData(newAngles, true);
             }
         }
-        base.Excute();
+        base.Execute();
     }
 
-    public override void Unexcute()
+    public override void Unexecute()
     {
         for (int i = 0; i < ms.Count; i++)
         {
             ms[i].SaveData(preAngles[i], true);
         }
-        base.Unexcute();
+        base.Unexecute();
     }
 }

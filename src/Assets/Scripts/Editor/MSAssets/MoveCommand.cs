@@ -7,7 +7,7 @@ public class MoveCommand : IBaseCommand
     List<Transform> moveAfter;
     Vector2[] positions;
 
-    bool firstExcute;
+    bool firstExecute;
 
     public MoveCommand(List<Transform> previous, List<Transform> after)
     {
@@ -18,7 +18,7 @@ public class MoveCommand : IBaseCommand
         {
             positions[i] = after[i].localPosition;
         }
-        firstExcute = true;
+        firstExecute = true;
     }
 
     public override void Destroy()
@@ -26,11 +26,11 @@ public class MoveCommand : IBaseCommand
         
     }
 
-    public override void Excute()
+    public override void Execute()
     {
-        if (firstExcute)
+        if (firstExecute)
         {
-            firstExcute = false;
+            firstExecute = false;
         }
         else
         {
@@ -39,15 +39,15 @@ public class MoveCommand : IBaseCommand
                 moveAfter[i].localPosition = positions[i];
             }
         }
-        base.Excute();
+        base.Execute();
     }
 
-    public override void Unexcute()
+    public override void Unexecute()
     {
         for (int i = 0; i < moveAfter.Count; i++)
         {
             movePre[i].localPosition = positions[i];
         }
-        base.Unexcute();
+        base.Unexecute();
     }
 }

@@ -36,7 +36,7 @@ public class NewMotionCommand : IBaseCommand
 
     }
 
-    public override void Excute()
+    public override void Execute()
     {
         if (first)
         {
@@ -79,17 +79,17 @@ public class NewMotionCommand : IBaseCommand
                 operateAfterMotions[i].localPosition = afterPosition[i];
             }
         }
-        base.Excute();
+        base.Execute();
 
     }
 
-    public override void Unexcute()
+    public override void Unexecute()
     {
         for (int i = 0; i < newMotions.Count; i++)
         {
             newMotions[i].gameObject.SetActive(false);
         }
         Main.GetMain().motionList.Sort();
-        base.Unexcute();
+        base.Unexecute();
     }
 }

@@ -7,7 +7,7 @@ public class PastCommand : IBaseCommand
     public enum PastType
     { left, right }
 
-    List<Motion> pastMotions;
+    List<Motion> pastedMotions;
     List<Transform> operateAfterMotions;
 
     Motion rightClickedMotion;
@@ -24,7 +24,7 @@ public class PastCommand : IBaseCommand
     }
 
 
-    public override void Excute()
+    public override void Execute()
     {
         if (first)
         {
@@ -32,10 +32,10 @@ public class PastCommand : IBaseCommand
             switch (type)
             {
                 case PastType.left:
-                    pastMotions = Main.GetMain().motionList.PastPrevious(rightClickedMotion);
+                    pastedMotions = Main.GetMain().motionList.PastPrevious(rightClickedMotion);
                             break;
                 case PastType.right:
-                    pastMotions = Main.GetMain().motionList.PastAfter(rightClickedMotion);
+                    pastedMotions = Main.GetMain().motionList.PastAfter(rightClickedMotion);
                             break;
             }
             operateAfterMotions = Main.GetMain().motionList.GetAllMotionTransforms();
@@ -54,18 +54,18 @@ public class PastCommand : IBaseCommand
                 operateAfterMotions[i].transform.localPosition = afterPosition[i];
             }
         }
-        base.Excute();
+        base.Execute();
     }
 
-    public override void Unexcute()
+    public override void Unexecute()
     {
-        for (int i = 0; i < pastMotions.Count; i++)
+        for (int i = 0; i < pastedMotions.Count; i++)
         {
-            pastMotions[i].gameObject.SetActive(false);
+            pastedMotions[i].gameObject.SetActive(false);
         }
         Main.GetMain().motionList.Sort();
 
-        base.Unexcute();
+        base.Unexecute();
     }
 
     public override void Destroy()

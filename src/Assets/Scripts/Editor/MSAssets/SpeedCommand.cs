@@ -5,37 +5,37 @@ using UnityEngine;
 public class SpeedCommand : IBaseCommand
 {
     List<Motion> motions;
-    float multpile;
+    float multiple;
     int[][] times;
     MotionSpeed motionSpeed;
-    public SpeedCommand(List<Motion> motions, float multpile, MotionSpeed mSpeed)
+    public SpeedCommand(List<Motion> motions, float multiple, MotionSpeed mSpeed)
     {
         this.motions = motions;
-        this.multpile = multpile;
+        this.multiple = multiple;
         motionSpeed = mSpeed;
         times = new int[motions.Count][];
     }
 
-    public override void Excute()
+    public override void Execute()
     {
         for (int i = 0; i < motions.Count; i++)
         {
             times[i] = motions[i].GetTime();
-            motions[i].SetMultpileTime(multpile);
+            motions[i].SetMultipleTime(multiple);
         }
-        motionSpeed.SetMultpile(0.5f);
-        base.Excute();
+        motionSpeed.SetMultiple(0.5f);
+        base.Execute();
 
     }
 
-    public override void Unexcute()
+    public override void Unexecute()
     {
         for (int i = 0; i < motions.Count; i++)
         {
             motions[i].SetTime(times[i]);
         }
-        motionSpeed.SetMultpile(multpile);
-        base.Unexcute();
+        motionSpeed.SetMultiple(multiple);
+        base.Unexecute();
     }
 
 
