@@ -316,9 +316,9 @@ public class MotionLibTable : MonoBehaviour
             {
                 o.SetActive(true);
 
-                MotionLib mg = o.GetComponent<MotionLib>();
-                mg.Init(motionsPath[i].FullName, currentType, this);
-                mg.SetSelect(false);
+                MotionLib mLib = o.GetComponent<MotionLib>();
+                mLib.Init(motionsPath[i].FullName, currentType, this);
+                mLib.SetSelect(false);
 
                 Sort();
             }
@@ -337,8 +337,8 @@ public class MotionLibTable : MonoBehaviour
                 o.transform.localScale = Vector3.one;
                 o.transform.localPosition = new Vector3(i, 0, 0);
 
-                MotionLib mg = o.GetComponent<MotionLib>();
-                mg.Init(motionsPath[i].FullName, currentType, this);
+                MotionLib mLib = o.GetComponent<MotionLib>();
+                mLib.Init(motionsPath[i].FullName, currentType, this);
                 Sort();
             }
         }
@@ -395,7 +395,6 @@ public class MotionLibTable : MonoBehaviour
 
 
     public bool CheckSameName(string name) {
-        bool same = false;
         List<Transform> list = grid.GetChildList();
         for (int i = 0; i < list.Count; i++)
         {
@@ -439,7 +438,7 @@ public class MotionLibTable : MonoBehaviour
         mLib.SetSelect(select);
     }
 
-    public void RefreshFromMotionList(MotionLib mgi, List<Motion> ms)
+    public void RefreshFromMotionList(MotionLib mLib, List<Motion> ms)
     {
         int[][] angles = new int[ms.Count][];
         int[][] times = new int[ms.Count][];
@@ -452,7 +451,7 @@ public class MotionLibTable : MonoBehaviour
             textures[i] = ms[i].GetTextureBytes();
         }
 
-        mgi.Init(angles, times, textures);
+        mLib.Init(angles, times, textures);
     }
 }
 

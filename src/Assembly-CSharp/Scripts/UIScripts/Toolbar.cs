@@ -125,7 +125,7 @@ public class Toolbar : MonoBehaviour {
         Main m = Main.GetMain();
         GroupJsonData g = JsonUtility.FromJson<GroupJsonData>(File.ReadAllText(path));
         if (g.robotName.Equals(m.GetRobotName()))
-            m.mg.LoadGroupsFrmoJson(g);
+            m.mg.LoadGroupsFromJson(g);
         else
             m.dcl.Show("ShowMsg", Language.GetString("showMsgErrFile"));
         yield break;

@@ -176,20 +176,20 @@ public class MotionGroup : MonoBehaviour
                 }
                 int[] angles = ms.angles;
                 int[] time = ms.times;
-                int[] realAngles = new int[angles.Length];
+                int[] realAngles;
                 int[] ids = new int[angles.Length];
                 int i = 0;
                 lastTrTo = motorlist.GetMotorAngles();
                 realAngles = motorlist.GetRealAngles(angles, true);
 
-                foreach (var item2 in motorlist.Motors.Values)
+                foreach (var motor in motorlist.Motors.Values)
                 {
                     if (!running)
                     {
                         break;
                     }    
-                    ids[i] = item2.GetID();
-                    item2.PlayTweenRotation( time[0] * 1.0f / 1000, angles[i],lastTrTo[i]);
+                    ids[i] = motor.GetID();
+                    motor.PlayTweenRotation( time[0] * 1.0f / 1000, angles[i],lastTrTo[i]);
                     lastTrTo[i] = angles[i++];
                 }
                 currentRunningGroup = item;
@@ -230,7 +230,6 @@ public class MotionGroup : MonoBehaviour
 
     IEnumerator LoadGroup(string path)
     {   
-        float s = Time.realtimeSinceStartup;
         string name = System.IO.Path.GetFileName(path).Replace(".svp", string.Empty);
         string content = System.IO.File.ReadAllText(path);
         MotionData md = JsonUtility.FromJson<MotionData>(content);
@@ -405,7 +404,7 @@ public class MotionGroup : MonoBehaviour
         SetJson(JsonUtility.ToJson(gjd));
     }
 
-    public void LoadGroupsFrmoJson(GroupJsonData gjd)
+    public void LoadGroupsFromJson(GroupJsonData gjd)
     {
         foreach (Group group in gjd.groups)
         {
