@@ -153,12 +153,12 @@ public class Calibration : MonoBehaviour {
         grid.GetChildList()[id - 1].GetComponent<CalibrationItem>().SetFixedData(angle);
     }
 
-    public void SetSelected(CalibrationItem calibration) {
-        if (currentSelected != null && calibration != currentSelected) {
+    public void SetSelected(CalibrationItem item) {
+        if (currentSelected != null && item != currentSelected) {
             currentSelected.SetSelected(false);
         }
-        currentSelected = calibration;
-        if (calibration != null) {
+        currentSelected = item;
+        if (item != null) {
             currentSelected.SetSelected(true);
             idLab.text = "ID:" + currentSelected.id.text;
             oriAngle.text = currentSelected.oriAngle.text;
@@ -313,11 +313,11 @@ public class Calibration : MonoBehaviour {
     }
 
     private int ConvertFloatToInt(float num) {
-        int num1 = (int)num;
-        if (Mathf.Abs(num - num1) >= 0.5f) {
-            return (num1 >= 0) ? (num1 + 1) : (num1 - 1);
+        int intPart = (int)num;
+        if (Mathf.Abs(num - intPart) >= 0.5f) {
+            return (intPart >= 0) ? (intPart + 1) : (intPart - 1);
         } else {
-            return num1;
+            return intPart;
         }
     }
 

@@ -39,10 +39,10 @@ public class CalibrationItem : MonoBehaviour {
         }
     }
 
-    private void SetTetureColor(Transform t,Color color) {
+    private void SetTextureColor(Transform t,Color color) {
         if(t.childCount>0) {
             for (int i = 0; i < t.childCount; i++) {
-                SetTetureColor(t.GetChild(i), color);
+                SetTextureColor(t.GetChild(i), color);
             }
         }
         UITexture u = t.GetComponent<UITexture>();

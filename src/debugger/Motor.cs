@@ -251,11 +251,11 @@ public class Motor : MonoBehaviour {
         FixMaxAngle = fixMax;
     }
     private int ConvertFloatToInt(float num) {
-        int num1 = (int)num;
-        if(Mathf.Abs(num-num1)>=0.5f) {
-            return (num1 >= 0) ? (num1 + 1) : (num1 - 1);
+        int intPart = (int)num;
+        if(Mathf.Abs(num-intPart)>=0.5f) {
+            return (intPart >= 0) ? (intPart + 1) : (intPart - 1);
         } else {
-            return num1;
+            return intPart;
         }
     }
 }

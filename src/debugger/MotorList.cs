@@ -26,7 +26,6 @@ public class MotorList : MonoBehaviour {
         main = Main.GetMain();
         Motors = new Dictionary<string, Motor>();
         motorDataList = new List<Motor>();
-        int height = motorBg.height;
         int i = 0;
         foreach (Node n in main.GetNodes().Values) {
             Motor m = CreateMotor(n, i++);
