@@ -47,7 +47,7 @@ public class MotionLibTable : MonoBehaviour
                 return 1;
             }
 
-            return MotionLibTable.FileNameSort.StrCmpLogicalW(name1.ToString(), name2.ToString());
+            return StrCmpLogicalW(name1.ToString(), name2.ToString());
         }
 
         #endregion
